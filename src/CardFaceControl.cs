@@ -1,0 +1,44 @@
+using System;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Ink;
+using System.Windows.Media.Animation;
+
+using System.IO;
+using System.Windows.Resources;
+
+
+namespace UnderGradFlash
+{
+    public class CardFaceControl : Control
+    {
+
+        protected override void OnDrop(DragEventArgs e)
+        {
+            base.OnDrop(e);
+
+            IDataObject data = e.Data;
+            FileInfo[] fileNames = (FileInfo[])data.GetData(DataFormats.FileDrop);
+            foreach (FileInfo fileInfo in fileNames)
+            {
+                if (isValidImageFile(fileInfo.Extension))
+                {
+                    fileInfo.OpenRead();
+                }
+            }
+        }
+
+
+
+        bool isValidImageFile(string ext)
+        {
+            return (ext.Equals(".png", StringComparison.InvariantCultureIgnoreCase)
+                  || ext.Equals(".jpg", StringComparison.InvariantCultureIgnoreCase)
+                  || ext.Equals(".gif", StringComparison.InvariantCultureIgnoreCase));
+
+        }
+
+    }
+
+
+}

@@ -1,0 +1,11 @@
+using System.Collections.Generic;
+ 
+
+namespace UnderGradFlash
+{
+    public static class ModifiedItemsContainer
+    {
+        static public List<object> Items = new List<object>();
+    }
+
+}

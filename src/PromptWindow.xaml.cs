@@ -1,0 +1,45 @@
+using System;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Media.Animation;
+
+namespace UnderGradFlash
+{
+    public partial class PromptWindow : ChildWindow
+    {
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        private void ChildWindow_Loaded(object sender, RoutedEventArgs e)
+        {
+            // Blank questions keep the caption already set in markup.
+            if(!String.IsNullOrWhiteSpace(Question))        
+                TxtBlockCaption.Text = Question;
+        }
+
+        /// <summary>
+        /// Set only when the window closes; null until then.
+        /// </summary>
+        public string Answer { get; private set; }
+        public string Question { get; set; }
+
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        private void OKButton_Click(object sender, RoutedEventArgs e)
+        {
+            DialogResult = true;
+        }
+
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        private void CancelButton_Click(object sender, RoutedEventArgs e)
+        {
+            DialogResult = false;
+        }
+
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        protected override void OnClosed(EventArgs e)
+        {
+            // Read on close whatever the result, so Answer holds the typed text even after Cancel;
+            // check DialogResult before using it.
+            this.Answer = TxtBox.Text;
+            base.OnClosed(e);
+        }
+    }
+}
