@@ -39,6 +39,31 @@ namespace UnderGradFlash
             Colors.White
         );
 
+        /// <summary>
+        /// A frame that drags the whole box, with a handle on each corner and each edge.
+        /// </summary>
+        public BBoxElement()
+        {
+            Rectangle frame = new Rectangle();
+            frame.Stroke = solidLineColor;
+            frame.StrokeThickness = 1.0;
+            frame.Fill = new SolidColorBrush(Colors.Transparent);
+            frame.MouseLeftButtonDown += rectangle_MouseDown;
+            frame.MouseMove += rectangle_MouseMove;
+            frame.MouseLeftButtonUp += rectangle_MouseUp;
+            Children.Add(frame);
+            foreach (VerticalAlignment va in new[] { VerticalAlignment.Top, VerticalAlignment.Center, VerticalAlignment.Bottom })
+            {
+                foreach (HorizontalAlignment ha in new[] { HorizontalAlignment.Left, HorizontalAlignment.Center, HorizontalAlignment.Right })
+                {
+                    if (va != VerticalAlignment.Center || ha != HorizontalAlignment.Center)
+                    {
+                        AddControlPoint(ha, va);
+                    }
+                }
+            }
+        }
+
         private void MouseMove(object sender, MouseEventArgs e)
         {
             if (lastMousePosition != null)

@@ -13,7 +13,6 @@ namespace UnderGradFlash
     using System.Windows.Media;
     using System.Windows.Media.Animation;
     using System.Windows.Resources;
-    using UnderGradFlash.Support;
 
     /// <summary>
     /// The designer for one card face. It hosts a swappable Canvas inside a templated background
@@ -80,6 +79,14 @@ namespace UnderGradFlash
                 }
                 while (a != Interlocked.CompareExchange<OnSelectedElementChangedDelegate>(ref this.onSelectedElementChanged, b, a));
             }
+        }
+
+        public CardFaceDesigner()
+        {
+            DefaultStyleKey = typeof(CardFaceDesigner);
+            controller = new DesignerController();
+            controller.SelectedElementChanged += Controller_OnSelectedElement;
+            controller.SelectedObjectDragged += Controller_OnUpdatedLayout;
         }
 
         public static readonly DependencyProperty IsCardFrontProperty = 
@@ -330,7 +337,7 @@ namespace UnderGradFlash
             // The path is chosen once, from IsCardFront as it stands when the template applies.
             // Changing IsCardFront afterwards does not change which setting the background
             // follows.
-            bg.Path = new PropertyPath(IsCardFront ? "CardFrontBG" : "CardBackBG");
+            bg.Path = new PropertyPath(IsCardFront ? "CardFrontBackground" : "CardBackBackground");
             this.canvasBackground.SetBinding(Panel.BackgroundProperty, bg);
         }
 

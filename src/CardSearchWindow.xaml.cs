@@ -23,6 +23,11 @@ namespace UnderGradFlash
 		public CardSearchWindow()
 		{
 			InitializeComponent();
+			ResultsList = new List<SearchResult>();
+			SearchWorker = new BackgroundWorker { WorkerReportsProgress = true, WorkerSupportsCancellation = true };
+			SearchWorker.DoWork += SearchWorker_DoWork;
+			SearchWorker.ProgressChanged += SearchWorker_ProgressChanged;
+			SearchWorker.RunWorkerCompleted += SearchWorker_RunWorkerCompleted;
 
 			// Escape closes the dialog from anywhere in the window and stops any running search
 			// first.
@@ -56,6 +61,7 @@ namespace UnderGradFlash
 			   return;
 			   }
 			SearchText.SelectAll();
+			Results.ItemsSource = null;
 			ResultsList.Clear();
 			Results.SelectedItem = null;
 			ResultCount.Text = ResultsList.Count.ToString();
@@ -68,7 +74,7 @@ namespace UnderGradFlash
 			   {
 
 			   if (WholeWord.IsChecked == true)
-			      pattern = "#" + pattern + "#";
+			      pattern = @"\b" + pattern + @"\b";
 
 			   // An invalid pattern throws here and is reported by the catch below.
 			   Regex regex = new Regex(pattern, RegexOptions.IgnoreCase);

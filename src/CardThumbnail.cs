@@ -174,10 +174,10 @@ namespace UnderGradFlash
 			var border = new Border();
 			// The background image comes from Settings and follows which side of the card this
 			// face is.
-			var backBinding = new Binding(this.CardFace.IsFront ? "FrontThumbnail" : "BackThumbnail") { Source = Settings.Instance };
+			var backBinding = new Binding(this.CardFace.IsFront ? "CardFrontBackground" : "CardBackBackground") { Source = Settings.Instance };
 			border.SetBinding(Border.BackgroundProperty, backBinding);
 			Image image = new Image();
-			var imageBinding = new Binding("IsFront") { Source = this.CardFace };
+			var imageBinding = new Binding("Thumbnail") { Source = this.CardFace };
 			image.SetBinding(Image.SourceProperty, imageBinding);
 			border.Child = image;
 			this.Content = border;

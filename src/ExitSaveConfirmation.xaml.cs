@@ -7,6 +7,11 @@ namespace UnderGradFlash
 {
     public partial class ExitSaveConfirmation : ChildWindow
     {
+        public ExitSaveConfirmation()
+        {
+            InitializeComponent();
+        }
+
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void ChildWindow_KeyDown(object sender, KeyEventArgs c)
         {

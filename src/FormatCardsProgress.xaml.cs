@@ -6,5 +6,9 @@ namespace UnderGradFlash
 {
     public partial class FormatCardsProgress : ChildWindow
     {
+        public FormatCardsProgress()
+        {
+            InitializeComponent();
+        }
     }
 }

@@ -8,6 +8,11 @@ namespace UnderGradFlash
 {
     public partial class GotoCardDialog : ChildWindow
     {
+        public GotoCardDialog()
+        {
+            InitializeComponent();
+        }
+
         private void ChildWindow_KeyDown(object sender, System.Windows.Input.KeyEventArgs e)
         {
             if (e.Key == Key.Enter)

@@ -24,6 +24,12 @@ namespace UnderGradFlash
         private bool isLoaded;
         private ReadOnlyObservableCollection<CardSet> readOnlyCardSets;
 
+        public CardGroup(XElement element) : base(element)
+        {
+            cardSets = new ObservableCollection<CardSet>();
+            PropertyChanged += CardSet_PropertyChanged;
+        }
+
         /// <summary>
         /// The first read builds the wrapper and fills the list from the child "CardSet" elements,
         /// so nothing is parsed until the sets are needed.

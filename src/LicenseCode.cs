@@ -27,6 +27,11 @@ namespace UnderGradFlash
 
         private CardSet _deck;
 
+        public LicenseCode()
+        {
+            InitializeComponent();
+        }
+
         internal CardSet Deck
         {
             get { return _deck; }

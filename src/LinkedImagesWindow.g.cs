@@ -33,7 +33,6 @@ namespace UnderGradFlash {
         
         #line 94 "..\..\LinkedImagesWindow.xaml"
         [System.CodeDom.Compiler.GeneratedCodeAttribute("PresentationBuildTasks", "4.0.0.0")]
-        [System.Diagnostics.DebuggerNonUserCodeAttribute()]
         [System.Runtime.CompilerServices.CompilerGeneratedAttribute()]
         internal System.Windows.Controls.Grid LayoutRoot;
         
@@ -43,7 +42,6 @@ namespace UnderGradFlash {
         
         #line 97 "..\..\LinkedImagesWindow.xaml"
         [System.CodeDom.Compiler.GeneratedCodeAttribute("PresentationBuildTasks", "4.0.0.0")]
-        [System.Diagnostics.DebuggerNonUserCodeAttribute()]
         [System.Runtime.CompilerServices.CompilerGeneratedAttribute()]
         internal System.Windows.Controls.StackPanel LoaderStatus;
         
@@ -53,7 +51,6 @@ namespace UnderGradFlash {
         
         #line 98 "..\..\LinkedImagesWindow.xaml"
         [System.CodeDom.Compiler.GeneratedCodeAttribute("PresentationBuildTasks", "4.0.0.0")]
-        [System.Diagnostics.DebuggerNonUserCodeAttribute()]
         [System.Runtime.CompilerServices.CompilerGeneratedAttribute()]
         internal System.Windows.Controls.TextBlock LoaderStatusText;
         
@@ -63,7 +60,6 @@ namespace UnderGradFlash {
         
         #line 99 "..\..\LinkedImagesWindow.xaml"
         [System.CodeDom.Compiler.GeneratedCodeAttribute("PresentationBuildTasks", "4.0.0.0")]
-        [System.Diagnostics.DebuggerNonUserCodeAttribute()]
         [System.Runtime.CompilerServices.CompilerGeneratedAttribute()]
         internal System.Windows.Controls.ProgressBar LoaderProgressBar1;
         
@@ -73,7 +69,6 @@ namespace UnderGradFlash {
         
         #line 100 "..\..\LinkedImagesWindow.xaml"
         [System.CodeDom.Compiler.GeneratedCodeAttribute("PresentationBuildTasks", "4.0.0.0")]
-        [System.Diagnostics.DebuggerNonUserCodeAttribute()]
         [System.Runtime.CompilerServices.CompilerGeneratedAttribute()]
         internal System.Windows.Controls.ProgressBar LoaderProgressBar2;
         
@@ -83,7 +78,6 @@ namespace UnderGradFlash {
         
         #line 103 "..\..\LinkedImagesWindow.xaml"
         [System.CodeDom.Compiler.GeneratedCodeAttribute("PresentationBuildTasks", "4.0.0.0")]
-        [System.Diagnostics.DebuggerNonUserCodeAttribute()]
         [System.Runtime.CompilerServices.CompilerGeneratedAttribute()]
         internal System.Windows.Controls.StackPanel UnloaderStatus;
         
@@ -93,7 +87,6 @@ namespace UnderGradFlash {
         
         #line 104 "..\..\LinkedImagesWindow.xaml"
         [System.CodeDom.Compiler.GeneratedCodeAttribute("PresentationBuildTasks", "4.0.0.0")]
-        [System.Diagnostics.DebuggerNonUserCodeAttribute()]
         [System.Runtime.CompilerServices.CompilerGeneratedAttribute()]
         internal System.Windows.Controls.TextBlock UnloaderStatusText;
         
@@ -103,7 +96,6 @@ namespace UnderGradFlash {
         
         #line 105 "..\..\LinkedImagesWindow.xaml"
         [System.CodeDom.Compiler.GeneratedCodeAttribute("PresentationBuildTasks", "4.0.0.0")]
-        [System.Diagnostics.DebuggerNonUserCodeAttribute()]
         [System.Runtime.CompilerServices.CompilerGeneratedAttribute()]
         internal System.Windows.Controls.ProgressBar UnloaderProgressBar;
         
@@ -113,7 +105,6 @@ namespace UnderGradFlash {
         
         #line 108 "..\..\LinkedImagesWindow.xaml"
         [System.CodeDom.Compiler.GeneratedCodeAttribute("PresentationBuildTasks", "4.0.0.0")]
-        [System.Diagnostics.DebuggerNonUserCodeAttribute()]
         [System.Runtime.CompilerServices.CompilerGeneratedAttribute()]
         internal System.Windows.Controls.TextBox ProgressMessage;
         
@@ -123,7 +114,6 @@ namespace UnderGradFlash {
         
         #line 115 "..\..\LinkedImagesWindow.xaml"
         [System.CodeDom.Compiler.GeneratedCodeAttribute("PresentationBuildTasks", "4.0.0.0")]
-        [System.Diagnostics.DebuggerNonUserCodeAttribute()]
         [System.Runtime.CompilerServices.CompilerGeneratedAttribute()]
         internal System.Windows.Controls.Button OKButton;
         
@@ -133,7 +123,6 @@ namespace UnderGradFlash {
         
         #line 116 "..\..\LinkedImagesWindow.xaml"
         [System.CodeDom.Compiler.GeneratedCodeAttribute("PresentationBuildTasks", "4.0.0.0")]
-        [System.Diagnostics.DebuggerNonUserCodeAttribute()]
         [System.Runtime.CompilerServices.CompilerGeneratedAttribute()]
         internal System.Windows.Controls.Button CancelButton;
         

@@ -57,6 +57,14 @@ namespace UnderGradFlash {
 		// Constructor
 		public LinkedImagesWindow() {
 			InitializeComponent();
+			storageSystem=Storage.MainStorage;
+			webClient=new WebClient();
+			loaderWorker=new BackgroundWorker();
+			unloaderWorker=new BackgroundWorker();
+			unloadedAssets=new List<XElement>();
+			loadedAssets=new List<XElement>();
+			InitializeLoader();
+			InitializeUnloader();
 			this.Closing+=LinkedImagesWindow_Closing;
 		}
 		#endregion Constructors

@@ -37,6 +37,38 @@ namespace UnderGradFlash
         LicenseCode licenseCode;
         PlayMode playMode;
 
+        public MainContent()
+        {
+            InitializeComponent();
+
+            designer = DesignerFront;
+            DesignerFront.SelectedElementChanged += DesignerFrontElementSelected;
+            DesignerBack.SelectedElementChanged += DesignerBackElementSelected;
+            DesignerFront.ThumbnailChanged += FrontThumbnailUpdated;
+            DesignerBack.ThumbnailChanged += BackThumbnailUpdated;
+            StorageBrowser.SelectedCardSetChanged += SelectedCardSetChanged;
+            ToolBar.BtnShowHideStoragePane.Checked += ExpandStorageBrowser;
+            ToolBar.BtnShowHideStoragePane.Unchecked += ColapseStorageBrowser;
+
+            var list = ThumbnailList.ListBoxCardThumbnails;
+            list.ItemTemplate = Resources["cardThumbnailTemplate"] as DataTemplate;
+            BtnDeleteCard.CommandParameter = list.SelectedItems;
+            RadDragAndDropManager.AddDragQueryHandler(list, DragCue_Query);
+            RadDragAndDropManager.AddDragInfoHandler(list, DragCue_Dropped);
+            RadDragAndDropManager.AddDropQueryHandler(list, DraggedItems_Query);
+            RadDragAndDropManager.AddDropInfoHandler(list, DraggedItems_Dropped);
+
+            foreach (var font in new[] { "Arial", "Courier New", "Georgia", "Times New Roman", "Verdana" })
+                CBoxFonts.Items.Add(new ComboBoxItem { Content = font, Tag = font });
+            cmbFontSizes.ItemsSource = new List<double> { 8, 10, 12, 14, 16, 18, 20, 24, 28, 32, 36, 48, 72 };
+            fontColors = new List<SolidColorBrush>
+            {
+                new SolidColorBrush(Colors.Black), new SolidColorBrush(Colors.Red), new SolidColorBrush(Colors.Green),
+                new SolidColorBrush(Colors.Blue), new SolidColorBrush(Colors.Orange), new SolidColorBrush(Colors.Purple)
+            };
+            CBoxFontColors.ItemsSource = fontColors;
+        }
+
         public CardFaceDesigner CardFaceDesigner
         {
             get { return designer; }

@@ -4,6 +4,7 @@ using System.ComponentModel;
 using System.IO.IsolatedStorage;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Data;
 using System.Windows.Ink;
 using System.Windows.Input;
 using System.Windows.Media.Imaging;
@@ -32,6 +33,18 @@ namespace UnderGradFlash
         public static readonly DependencyProperty CardFaceCanvasProperty =
             DependencyProperty.Register("CardFaceCanvas", typeof(Canvas), typeof(PlayControl),
                 new PropertyMetadata(null, new PropertyChangedCallback(OnCardFaceCanvasChanged)));
+
+        public PlayControl()
+        {
+            InitializeComponent();
+            eTimer = new DispatcherTimer { Interval = TimeSpan.FromSeconds(Settings.Instance.AdvanceDelay / 100.0) };
+            eTimer.Tick += eTimerTimerElapsed;
+            gotoCardDialog = new GotoCardDialog();
+            KeyDown += PlayControl_KeyDown;
+            cbPlaySelection.SelectionChanged += CbPlaySelection_SelectionChanged;
+            Settings.Instance.PropertyChanged += Settings_PropertyChanged;
+            TxtAdvanceDelay.SetBinding(TextBox.TextProperty, new Binding("AdvanceDelay") { Source = Settings.Instance, Mode = BindingMode.TwoWay });
+        }
 
         public void StopTimers()
         {

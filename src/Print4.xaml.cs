@@ -8,6 +8,11 @@ namespace UnderGradFlash
 {
     public partial class Print4 : Page
     {
+        public Print4()
+        {
+            InitializeComponent();
+        }
+
         /// <summary>
         /// Layout is a four-row, two-column grid: each row holds one card, front on the left and
         /// back on the right.

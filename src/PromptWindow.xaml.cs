@@ -7,6 +7,11 @@ namespace UnderGradFlash
 {
     public partial class PromptWindow : ChildWindow
     {
+        public PromptWindow()
+        {
+            InitializeComponent();
+        }
+
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void ChildWindow_Loaded(object sender, RoutedEventArgs e)
         {

@@ -4,6 +4,11 @@ namespace UnderGradFlash
 {
   public partial class RibbonGroupAsset : System.Windows.Controls.UserControl
   {
+    public RibbonGroupAsset()
+    {
+      InitializeComponent();
+    }
+
     /// <summary>
     /// Points both ribbon commands at the current designer and element; a null element hides the
     /// strip.

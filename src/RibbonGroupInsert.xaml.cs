@@ -22,6 +22,7 @@ namespace UnderGradFlash
         public RibbonGroupInsert()
         {
             InitializeComponent();
+            popup = new Popup { Child = new SymbolsControl { Command = (InsertSymbolCommand)Resources["InsertSymbolCommand"] } };
         }
 
 
@@ -169,6 +170,7 @@ namespace UnderGradFlash
 
             popup.HorizontalOffset = NavigationPos.X;
             popup.VerticalOffset = NavigationPos.Y;
+            popup.IsOpen = true;
 
         }
 

@@ -5,8 +5,6 @@ using Telerik.Windows.Controls;
 using System.Windows.Media;
 using UnderGradFlash.Resources;
 
-using UnderGradFlash.UserObjects.UserData;
-using UnderGradFlash.UserObjects.Tags;
 
 namespace UnderGradFlash
 {
@@ -17,6 +15,7 @@ namespace UnderGradFlash
 		{
 			//-----------------------------------------------------------------
 			InitializeComponent();
+			LoadSettings();
 		} // SettingsWindow()
 		#endregion // Constructor
 

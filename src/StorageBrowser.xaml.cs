@@ -19,6 +19,11 @@ namespace UnderGradFlash
         public event EventHandler<SelectedCardSetChangedEventArgs> SelectedCardSetChanged;
         private ObservableCollection<CardGroup> cardGroups;
 
+        public StorageBrowser()
+        {
+            InitializeComponent();
+        }
+
         /// <summary>
         /// Only the group flags are reset. Storage.IsDirty is left as it is.
         /// </summary>

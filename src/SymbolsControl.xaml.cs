@@ -16,6 +16,11 @@ namespace UnderGradFlash
         Point? _lastCenterPositionOnTarget;
         public ICommand Command { get; set; }
 
+        public SymbolsControl()
+        {
+            InitializeComponent();
+        }
+
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void BtnClose_Click(object sender, RoutedEventArgs e)

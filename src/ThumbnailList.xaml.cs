@@ -9,6 +9,12 @@ namespace UnderGradFlash
 {
     public partial class ThumbnailList : UserControl
     {
+        public ThumbnailList()
+        {
+            InitializeComponent();
+            Settings.Instance.PropertyChanged += Data_PropertyChanged;
+        }
+
         public Card SelectedCard
         {
             get { return ListBoxCardThumbnails.SelectedItem as Card; }

@@ -9,6 +9,13 @@ namespace UnderGradFlash
     {
         CardSearchWindow cSearch;
 
+        public ToolBar()
+        {
+            InitializeComponent();
+            cSearch = new CardSearchWindow();
+            cSearch.SearchText.TextChanged += AutocompleteSearchBox_TextChanged;
+        }
+
         //used to repopulate the ACB with the search window text
         private void AutocompleteSearchBox_TextChanged(object sender, TextChangedEventArgs e)
         {
