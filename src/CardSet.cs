@@ -83,7 +83,8 @@ namespace UnderGradFlash
             foreach (var card in Cards)
             {
                 card.Save();
-                card.StorageElement.Remove();
+                if (card.StorageElement.Parent != null)
+                    card.StorageElement.Remove();
                 StorageElement.Add(card.StorageElement);
             }
         }

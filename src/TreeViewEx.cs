@@ -23,9 +23,17 @@ namespace UnderGradFlash
             get { return base.SelectedItem; }
             set
             {
+                // A new item has its tree item only once the tree has made it.
                 var container = FindContainer(this, value);
                 if (container != null)
                     container.IsSelected = true;
+                else
+                    Dispatcher.BeginInvoke(() =>
+                    {
+                        var made = FindContainer(this, value);
+                        if (made != null)
+                            made.IsSelected = true;
+                    });
             }
         }
 

@@ -27,8 +27,8 @@ namespace System.Windows.Controls
 
         public DependencyObject ContainerFromItem(object item)
         {
-            var index = owner.ItemList.IndexOf(item);
-            return index < 0 ? null : ContainerFromIndex(index);
+            var index = owner.containerItems.IndexOf(item);
+            return index < 0 ? null : owner.containers[index];
         }
 
         public DependencyObject ContainerFromIndex(int index)
@@ -39,7 +39,7 @@ namespace System.Windows.Controls
         public object ItemFromContainer(DependencyObject container)
         {
             var index = owner.containers.IndexOf(container);
-            return index < 0 ? null : owner.ItemList[index];
+            return index < 0 ? null : owner.containerItems[index];
         }
     }
 
@@ -47,8 +47,11 @@ namespace System.Windows.Controls
     public class ItemsControl : Control
     {
         internal readonly List<DependencyObject> containers = new List<DependencyObject>();
+        internal readonly List<object> containerItems = new List<object>();
         internal readonly StackPanel ItemsHost = new StackPanel();
         INotifyCollectionChanged observed;
+        bool syncPending;
+        bool regenerate;
 
         public static readonly DependencyProperty ItemsSourceProperty = DependencyProperty.Register("ItemsSource", typeof(IEnumerable), typeof(ItemsControl), new PropertyMetadata(null, (d, e) => ((ItemsControl)d).OnItemsSourceChanged()));
         public static readonly DependencyProperty ItemTemplateProperty = DependencyProperty.Register("ItemTemplate", typeof(DataTemplate), typeof(ItemsControl), new PropertyMetadata(null, (d, e) => ((ItemsControl)d).Regenerate()));
@@ -128,40 +131,89 @@ namespace System.Windows.Controls
 
         void OnCollectionChanged(NotifyCollectionChangedEventArgs e)
         {
-            var items = ItemList;
-            if (e.Action == NotifyCollectionChangedAction.Add && e.NewItems.Count == 1 && e.NewStartingIndex >= 0)
-                InsertContainer(e.NewStartingIndex, items[e.NewStartingIndex]);
-            else if (e.Action == NotifyCollectionChangedAction.Remove && e.OldItems.Count == 1 && e.OldStartingIndex >= 0)
-                RemoveContainer(e.OldStartingIndex);
-            else
-                Regenerate();
+            ScheduleSync();
             OnItemsChanged(e);
         }
 
         void Regenerate()
         {
-            while (containers.Count > 0)
-                RemoveContainer(containers.Count - 1);
-            var items = ItemList;
-            for (var i = 0; i < items.Count; i++)
-                InsertContainer(i, items[i]);
+            regenerate = true;
+            ScheduleSync();
         }
 
-        void InsertContainer(int index, object item)
+        /// <summary>Containers follow the items on the next pass of the dispatcher, as layout makes them.</summary>
+        void ScheduleSync()
         {
-            var container = IsItemItsOwnContainerOverride(item) ? (DependencyObject)item : GetContainerForItemOverride();
-            var fe = container as FrameworkElement;
-            if (fe != null)
-                fe.itemsOwner = this;
-            PrepareContainerForItemOverride(container, item);
-            containers.Insert(index, container);
-            ItemsHost.Children.Insert(index, (UIElement)container);
+            if (syncPending)
+                return;
+            syncPending = true;
+            Dispatcher.BeginInvoke(Sync);
+        }
+
+        /// <summary>Keeps the container of each item that stays, makes one for each new item and orders them as the items.</summary>
+        void Sync()
+        {
+            syncPending = false;
+            if (regenerate)
+            {
+                regenerate = false;
+                while (containers.Count > 0)
+                    RemoveContainer(containers.Count - 1);
+            }
+            var items = ItemList.Cast<object>().ToList();
+            var kept = new List<DependencyObject>();
+            var keptItems = new List<object>();
+            var free = Enumerable.Range(0, containers.Count).ToList();
+            foreach (var item in items)
+            {
+                var index = free.FirstOrDefault(i => Equals(containerItems[i], item), -1);
+                if (index >= 0)
+                {
+                    free.Remove(index);
+                    kept.Add(containers[index]);
+                }
+                else
+                    kept.Add(null);
+                keptItems.Add(item);
+            }
+            foreach (var index in free.OrderByDescending(i => i))
+                RemoveContainer(index);
+            for (var i = 0; i < kept.Count; i++)
+            {
+                var container = kept[i];
+                if (container == null)
+                {
+                    container = IsItemItsOwnContainerOverride(keptItems[i]) ? (DependencyObject)keptItems[i] : GetContainerForItemOverride();
+                    var fe = container as FrameworkElement;
+                    if (fe != null)
+                        fe.itemsOwner = this;
+                    PrepareContainerForItemOverride(container, keptItems[i]);
+                }
+                var at = containers.IndexOf(container);
+                if (at == i)
+                    continue;
+                if (at >= 0)
+                {
+                    containers.RemoveAt(at);
+                    containerItems.RemoveAt(at);
+                    ItemsHost.Children.Remove((UIElement)container);
+                }
+                containers.Insert(i, container);
+                containerItems.Insert(i, keptItems[i]);
+                ItemsHost.Children.Insert(i, (UIElement)container);
+            }
+            OnContainersChanged();
+        }
+
+        internal virtual void OnContainersChanged()
+        {
         }
 
         void RemoveContainer(int index)
         {
             var container = containers[index];
             containers.RemoveAt(index);
+            containerItems.RemoveAt(index);
             ItemsHost.Children.Remove((UIElement)container);
             var fe = container as FrameworkElement;
             if (fe != null)
@@ -299,14 +351,24 @@ namespace System.Windows.Controls.Primitives
 
         void Changed(List<object> removed, List<object> added)
         {
+            ShowSelection();
+            if (SelectionChanged != null)
+                SelectionChanged(this, new SelectionChangedEventArgs(removed, added) { OriginalSource = this });
+        }
+
+        void ShowSelection()
+        {
             for (var i = 0; i < containers.Count; i++)
             {
                 var item = containers[i] as ListBoxItem;
                 if (item != null)
-                    item.IsSelected = selection.Contains(ItemList[i]);
+                    item.IsSelected = selection.Contains(containerItems[i]);
             }
-            if (SelectionChanged != null)
-                SelectionChanged(this, new SelectionChangedEventArgs(removed, added) { OriginalSource = this });
+        }
+
+        internal override void OnContainersChanged()
+        {
+            ShowSelection();
         }
 
         protected override void OnItemsChanged(System.Collections.Specialized.NotifyCollectionChangedEventArgs e)
@@ -340,7 +402,7 @@ namespace System.Windows.Controls.Primitives
                 var index = containers.IndexOf(d);
                 if (index >= 0)
                 {
-                    OnContainerClicked(ItemList[index]);
+                    OnContainerClicked(containerItems[index]);
                     return;
                 }
             }
@@ -584,21 +646,6 @@ namespace System.Windows.Controls
                 container.Style = style;
         }
 
-        /// <summary>All tree items, depth first.</summary>
-        internal IEnumerable<TreeViewItem> AllContainers()
-        {
-            var stack = new Stack<ItemsControl>();
-            stack.Push(this);
-            while (stack.Count > 0)
-            {
-                var control = stack.Pop();
-                foreach (var c in control.containers.OfType<TreeViewItem>().Reverse())
-                    stack.Push(c);
-                if (control is TreeViewItem)
-                    yield return (TreeViewItem)control;
-            }
-        }
-
         internal void OnItemSelected(TreeViewItem container, bool selected)
         {
             var old = SelectedItem;
@@ -625,16 +672,20 @@ namespace System.Windows.Controls
             CheckSelection();
         }
 
-        /// <summary>A selected item that left the tree is no longer selected.</summary>
+        /// <summary>A selected item that left the tree, or whose parent left it, is no longer selected.</summary>
         internal void CheckSelection()
         {
-            if (selectedContainer != null && !AllContainers().Contains(selectedContainer))
+            for (ItemsControl c = selectedContainer; c is TreeViewItem; c = ItemsControlFromItemContainer(c))
             {
+                var owner = ItemsControlFromItemContainer(c);
+                if (owner != null && owner.ItemList.Contains(c.DataContext))
+                    continue;
                 var old = SelectedItem;
                 selectedContainer = null;
                 SelectedItem = null;
                 if (SelectedItemChanged != null)
                     SelectedItemChanged(this, new RoutedPropertyChangedEventArgs<object>(old, null) { OriginalSource = this });
+                return;
             }
         }
     }

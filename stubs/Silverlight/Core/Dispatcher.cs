@@ -54,6 +54,16 @@ namespace System.Windows.Threading
             SynchronizationContext.SetSynchronizationContext(new DispatcherSynchronizationContext(this));
         }
 
+        /// <summary>Drops all queued work and timers (a new start).</summary>
+        internal void Clear()
+        {
+            lock (queue)
+            {
+                queue.Clear();
+                timers.Clear();
+            }
+        }
+
         internal void AddTimer(DispatcherTimer timer)
         {
             lock (queue)

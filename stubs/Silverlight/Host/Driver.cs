@@ -41,6 +41,7 @@ namespace PluginHost
         public static void Reset()
         {
             Dispatcher.Current.Attach();
+            Dispatcher.Current.Clear();
             open.Clear();
             answers.Clear();
             files.Clear();
@@ -164,7 +165,7 @@ namespace PluginHost
         static string Describe(UIElement element)
         {
             var fe = element as FrameworkElement;
-            var parts = new List<string> { element.GetType().Name };
+            var parts = new List<string> { element is ChildWindow || element is RadWindow ? Title((FrameworkElement)element) : element.GetType().Name };
             if (fe != null && !string.IsNullOrEmpty(fe.Name))
                 parts.Add(fe.Name);
             var text = ShownText(element);
@@ -247,7 +248,8 @@ namespace PluginHost
             if (target.StartsWith("#"))
             {
                 UIElement byId;
-                return ids.TryGetValue(int.Parse(target.Substring(1), CultureInfo.InvariantCulture), out byId) ? byId : null;
+                int id;
+                return int.TryParse(target.Substring(1), NumberStyles.None, CultureInfo.InvariantCulture, out id) && ids.TryGetValue(id, out byId) ? byId : null;
             }
             var roots = Roots().Reverse().ToList();
             return roots.SelectMany(Shown).FirstOrDefault(e => e is FrameworkElement && ((FrameworkElement)e).Name == target)
@@ -307,7 +309,10 @@ namespace PluginHost
             }
             catch (Exception e)
             {
-                Print("[error] " + (e is System.Reflection.TargetInvocationException && e.InnerException != null ? e.InnerException : e));
+                var error = e is System.Reflection.TargetInvocationException && e.InnerException != null ? e.InnerException : e;
+                Print("[error] " + error.GetType().Name + ": " + error.Message);
+                if (Environment.GetEnvironmentVariable("UGF_TRACE") != null)
+                    Print(error.StackTrace);
             }
             Pump(0);
             return !Ended;
@@ -451,9 +456,10 @@ namespace PluginHost
             if (selector != null)
             {
                 var items = selector.ItemList.Cast<object>().ToList();
-                var indexes = what.Split(',').Select(w => w.Trim()).All(w => w.All(char.IsDigit))
+                var byText = items.FindIndex(i => ItemText(i) == what);
+                var indexes = byText < 0 && what.Split(',').All(w => w.Trim().Length > 0 && w.Trim().All(char.IsDigit))
                     ? what.Split(',').Select(w => int.Parse(w, CultureInfo.InvariantCulture)).ToList()
-                    : new List<int> { items.FindIndex(i => ItemText(selector, i) == what) };
+                    : new List<int> { byText };
                 if (indexes.Any(i => i < 0 || i >= items.Count))
                     throw new ArgumentException("No item '" + what + "'.");
                 selector.Select(indexes.Select(i => items[i]));
@@ -488,7 +494,7 @@ namespace PluginHost
             throw new ArgumentException("Cannot select in " + element.GetType().Name + ".");
         }
 
-        static string ItemText(Selector selector, object item)
+        static string ItemText(object item)
         {
             var content = item as ContentControl;
             if (content != null)

@@ -22,7 +22,7 @@ namespace PluginHost
             listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
             var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            WebRequest.DefaultWebProxy = new WebProxy("127.0.0.1", port);
+            WebRequest.DefaultWebProxy = new WebProxy("127.0.0.1", port) { BypassProxyOnLocal = true };
             new Thread(Serve) { IsBackground = true }.Start();
         }
 
