@@ -64,11 +64,6 @@ namespace System.IO.IsolatedStorage
             set { values[key] = value; }
         }
 
-        public int Count
-        {
-            get { return values.Count; }
-        }
-
         public void Add(string key, object value)
         {
             values.Add(key, value);
