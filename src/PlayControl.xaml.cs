@@ -37,7 +37,7 @@ namespace UnderGradFlash
         public PlayControl()
         {
             InitializeComponent();
-            eTimer = new DispatcherTimer { Interval = TimeSpan.FromSeconds(Settings.Instance.AdvanceDelay / 100.0) };
+            eTimer = new DispatcherTimer();
             eTimer.Tick += eTimerTimerElapsed;
             gotoCardDialog = new GotoCardDialog();
             KeyDown += PlayControl_KeyDown;
@@ -119,6 +119,8 @@ namespace UnderGradFlash
             mTimer.Tick += new EventHandler(mTimerTimerElapsed);
             mTimer.Start();
             ProgressBarClock.Value = 0;
+            // the progress bar steps a hundred times a delay
+            eTimer.Interval = TimeSpan.FromSeconds(Settings.Instance.AdvanceDelay / 100.0);
             eTimer.Start();
         }
 
