@@ -405,9 +405,9 @@ namespace UnderGradFlash
                     // skipped.
                     line = sr.ReadLine();
                 }
-                // The scan stops once the reader reports end of stream. This is checked after each
-                // question or after each skipped line.
-                if (sr.EndOfStream)
+                // The scan stops when no line is left, so a question on the last line still
+                // becomes a card.
+                if (line == null)
                     break;
             }
             // Storage is written once, after every card has been added to the set's element.
