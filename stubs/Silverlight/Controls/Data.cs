@@ -4,7 +4,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
-using System.Collections.Specialized;
 using System.Linq;
 using System.Windows.Data;
 
@@ -49,7 +48,6 @@ namespace System.Windows.Controls
     public class DataGrid : Control
     {
         readonly StackPanel rows = new StackPanel();
-        INotifyCollectionChanged observed;
         object selectedItem;
 
         public static readonly DependencyProperty ItemsSourceProperty = DependencyProperty.Register("ItemsSource", typeof(IEnumerable), typeof(DataGrid), new PropertyMetadata(null, (d, e) => ((DataGrid)d).OnItemsSourceChanged()));
@@ -81,21 +79,11 @@ namespace System.Windows.Controls
                     return;
                 if (Equals(value, selectedItem))
                     return;
-                var old = selectedItem;
                 selectedItem = value;
                 foreach (var row in rows.Children.OfType<DataGridRow>())
                     row.IsSelected = Equals(row.DataContext, value);
-                if (SelectionChanged != null)
-                    SelectionChanged(this, new SelectionChangedEventArgs(old == null ? new object[0] : new[] { old }, value == null ? new object[0] : new[] { value }) { OriginalSource = this });
             }
         }
-
-        public int SelectedIndex
-        {
-            get { return ItemsSource == null || selectedItem == null ? -1 : ItemsSource.Cast<object>().ToList().IndexOf(selectedItem); }
-        }
-
-        public event SelectionChangedEventHandler SelectionChanged;
 
         internal override IEnumerable<UIElement> VisualChildren
         {
@@ -107,16 +95,6 @@ namespace System.Windows.Controls
         }
 
         void OnItemsSourceChanged()
-        {
-            if (observed != null)
-                observed.CollectionChanged -= Rebuild;
-            observed = ItemsSource as INotifyCollectionChanged;
-            if (observed != null)
-                observed.CollectionChanged += Rebuild;
-            Rebuild(null, null);
-        }
-
-        void Rebuild(object sender, NotifyCollectionChangedEventArgs e)
         {
             rows.Children.Clear();
             var items = ItemsSource == null ? new List<object>() : ItemsSource.Cast<object>().ToList();
@@ -151,14 +129,7 @@ namespace System.Windows.Controls
 
     public class PopulatingEventArgs : RoutedEventArgs
     {
-        public PopulatingEventArgs(string parameter)
-        {
-            Parameter = parameter;
-        }
-
         public bool Cancel { get; set; }
-
-        public string Parameter { get; private set; }
     }
 
     public delegate void PopulatingEventHandler(object sender, PopulatingEventArgs e);
@@ -174,20 +145,12 @@ namespace System.Windows.Controls
             set { SetValue(TextProperty, value ?? ""); }
         }
 
-        public IEnumerable ItemsSource { get; set; }
-
-        public int MinimumPrefixLength { get; set; }
-
-        public event RoutedEventHandler TextChanged;
-
         public event PopulatingEventHandler Populating;
 
         void OnTextChanged()
         {
-            if (TextChanged != null)
-                TextChanged(this, new RoutedEventArgs { OriginalSource = this });
             if (Populating != null && Text.Length > 0)
-                Populating(this, new PopulatingEventArgs(Text) { OriginalSource = this });
+                Populating(this, new PopulatingEventArgs { OriginalSource = this });
         }
     }
 }
