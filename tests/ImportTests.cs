@@ -12,7 +12,8 @@ namespace UnderGradFlash.Tests
         {
             var path = Path.GetTempFileName();
             File.WriteAllLines(path, lines);
-            Run("click BtnNew", "click AssetBrowserMenuNewGroup", "click BtnNew", "click AssetBrowserMenuNewSet", "file " + path, "click BtnImport");
+            Run("click BtnNew", "click AssetBrowserMenuNewGroup", "click BtnNew", "click AssetBrowserMenuNewSet", "click AssetBrowserNewSetName", "file " + path, "click BtnImport");
+            File.Delete(path);
         }
 
         /// <summary>
@@ -73,6 +74,7 @@ namespace UnderGradFlash.Tests
             var path = Path.GetTempFileName();
             File.WriteAllLines(path, new[] { "- Question", "answer" });
             Run("click AssetBrowserNewGroupName", "file " + path, "click BtnImport");
+            File.Delete(path);
 
             Assert.Contains("[MessageBox] AssetBrowserMessageMustSelectCardSetTitle: AssetBrowserMessageMustSelectCardSet", Output.ToString());
             Assert.DoesNotContain("AssetBrowserImportCompleted", Output.ToString());

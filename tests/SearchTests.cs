@@ -26,6 +26,7 @@ namespace UnderGradFlash.Tests
             var path = Path.GetTempFileName();
             File.WriteAllLines(path, lines);
             Run("file " + path, "click BtnImport");
+            File.Delete(path);
             Start();
         }
 
