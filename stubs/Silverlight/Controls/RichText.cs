@@ -304,6 +304,12 @@ namespace System.Windows.Controls
 
         public event RoutedEventHandler SelectionChanged;
 
+        /// <summary>A press in the box places the caret; it goes no further.</summary>
+        protected override void OnMouseLeftButtonDown(Input.MouseButtonEventArgs e)
+        {
+            e.Handled = true;
+        }
+
         public void SelectAll()
         {
             SetSelection(0, TextLength);
