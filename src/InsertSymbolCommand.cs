@@ -58,9 +58,9 @@ namespace UnderGradFlash
             RichTextBox RTB = Element as RichTextBox;
             if (RTB != null)
             {
-                // Replaces the selection with the literal text "&#N;" built from the parameter; an
-                // empty selection inserts it at the caret.
-                RTB.Selection.Text = string.Format("&#{0};", parameter);
+                // Replaces the selection with the character whose code is the parameter; an empty
+                // selection inserts it at the caret.
+                RTB.Selection.Text = char.ConvertFromUtf32(Convert.ToInt32(parameter));
                 // Restores focus to the editor after the command's button took it.
                 RTB.Focus();
             }
