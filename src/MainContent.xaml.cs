@@ -644,15 +644,15 @@ namespace UnderGradFlash
         void MediaUrlPromptClosed(object sender, EventArgs e)
         {
             var answer = (sender as PromptWindow).Answer;
-            // Blank or whitespace-only answers, including a cancelled prompt, insert nothing.
-            if (!string.IsNullOrWhiteSpace(answer))
+            // A cancelled prompt and blank or whitespace-only answers insert nothing.
+            if ((sender as PromptWindow).DialogResult == true && !string.IsNullOrWhiteSpace(answer))
                 AddDesignerElement(new MediaPlayer(new Uri(answer, UriKind.RelativeOrAbsolute)) { Width = 256, Height = 192 });
         }
 
         void ImageUrlPromptClosed(object sender, EventArgs e)
         {
             var answer = (sender as PromptWindow).Answer;
-            if (!string.IsNullOrWhiteSpace(answer))
+            if ((sender as PromptWindow).DialogResult == true && !string.IsNullOrWhiteSpace(answer))
                 ImportImageAsset(answer);
         }
 
