@@ -90,7 +90,8 @@ namespace UnderGradFlash
         /// </summary>
         public static void SaveTextAsset(XElement element, RichTextBox richTextBox)
         {
-            var asset = new XElement("Text");
+            // Spaces are kept as typed, also a run of spaces alone, when the data is read again.
+            var asset = new XElement("Text", new XAttribute(XNamespace.Xml + "space", "preserve"));
             SavePlacement(asset, richTextBox);
             foreach (var paragraph in richTextBox.Blocks.OfType<Paragraph>())
             {
