@@ -47,6 +47,7 @@ namespace UnderGradFlash.Tests
             Run("click " + text, "click BtnInsertSymbol", "select SymbolList 0", "click BtnClose",
                 "select " + text + " Paris", "select cmbFontSizes 24", "select ColorPicker Red");
             Run("click DesignerBack", "click BtnInsertImage", "file " + NewFile("a.png"), "click \"Add Photo From Local PC\"", "click BtnFitAsset");
+            Run("click BtnInsertMedia", "click \"Add Media From URL\"", "type TxtBox http://127.0.0.1:9/v.mp4", "click OKButton");
             Run("click BtnInsertMedia", "file " + NewFile("b.mp4"), "click \"Add Media From Local PC\"");
             // The last of the frame's handles is its bottom right corner.
             Run("drag #" + (Id("BBoxElement") + 9) + " by 10,20");
@@ -59,6 +60,7 @@ namespace UnderGradFlash.Tests
             Assert.Single(Regex.Matches(screen, "RichTextBox"));
             Assert.Matches(@"ImageAsset at 30,40 size 200x120\s+\[\d+\] Image source http://127.0.0.1:9/p.png", screen);
             Assert.Contains("ImageAsset at 0,0 size 650x500", screen);
+            Assert.Contains("MediaPlayer at 0,0 size 256x192", screen);
             Assert.Contains("MediaPlayer at 0,0 size 266x212", screen);
         }
 
