@@ -928,7 +928,10 @@ namespace UnderGradFlash
             if (c.Options.Status == DragStatus.DropDestinationQuery && overElement is ListBoxItem && dragDropOperation != null)
             {
                 if (c.Options.Source == c.Options.Destination)
+                {
+                    c.QueryResult = false;
                     return;
+                }
 
                 // The drop goes before the item when the pointer is in its upper half. For an item
                 // whose top is at 100 with a height of 40, a pointer at 115 gives 15 < 20, so
