@@ -85,7 +85,7 @@ namespace UnderGradFlash.Tests
         }
 
         [Fact]
-        public void DropOntoItselfOrAfterTheLastLeavesTheOrderAndTheEmptyPartAppends()
+        public void DropAfterACardOrOnTheEmptyPartMovesItAndOntoItselfLeavesIt()
         {
             LoadNewSet();
             Run("click CardViewPlaceholder", "click BtnAddCard", "click BtnAddCard");
@@ -93,10 +93,12 @@ namespace UnderGradFlash.Tests
 
             Run("drag 2 onto 2 after");
             Assert.Equal("A,B,C", Labels());
+            Run("drag 1 onto 2 after");
+            Assert.Equal("B,A,C", Labels());
             Run("drag 3 onto ListBoxCardThumbnails");
             Assert.EndsWith("[drag refused]", Output.ToString().Trim());
             Run("drag 1 onto ListBoxCardThumbnails");
-            Assert.Equal("B,C,A", Labels());
+            Assert.Equal("A,C,B", Labels());
             Assert.Equal("1,2,3*", Numbers());
         }
 
