@@ -153,7 +153,7 @@ namespace PluginHost
 
         static void PrintTree(UIElement element, int depth)
         {
-            if (element.Visibility != Visibility.Visible)
+            if (Hidden(element))
                 return;
             var id = ids.Count + 1;
             ids[id] = element;
@@ -232,9 +232,19 @@ namespace PluginHost
 
         // ---- finding elements ----
 
+        /// <summary>Collapsed, or in a grid column of no width, which shows nothing.</summary>
+        static bool Hidden(UIElement element)
+        {
+            var fe = element as FrameworkElement;
+            var grid = fe == null ? null : fe.parent as Grid;
+            var column = grid == null ? -1 : Grid.GetColumn(fe);
+            return element.Visibility != Visibility.Visible
+                || column >= 0 && column < grid.ColumnDefinitions.Count && grid.ColumnDefinitions[column].Width.GridUnitType == GridUnitType.Pixel && grid.ColumnDefinitions[column].Width.Value == 0;
+        }
+
         static IEnumerable<UIElement> Shown(UIElement root)
         {
-            if (root.Visibility != Visibility.Visible)
+            if (Hidden(root))
                 yield break;
             yield return root;
             foreach (var child in root.VisualChildren.ToList())
