@@ -35,7 +35,8 @@ namespace UnderGradFlash
 
         public override void DeleteFile(string path)
         {
-            File.Delete(Full(path));
+            if (File.Exists(Full(path)))
+                File.Delete(Full(path));
         }
 
         public override bool FileExists(string path)
