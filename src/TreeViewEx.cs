@@ -58,6 +58,8 @@ namespace UnderGradFlash
 
         void TreeViewEx_SelectedItemChanged(object sender, RoutedPropertyChangedEventArgs<object> e)
         {
+            // Selecting another item ends the renaming, as leaving the box does.
+            EndEdit(true);
             var old = e.OldValue as EditingBase;
             if (old != null)
                 old.IsSelected = false;
