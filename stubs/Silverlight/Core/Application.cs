@@ -22,6 +22,7 @@ namespace System.Windows
             Resources = new ResourceDictionary();
             MainWindow = new Window();
             Host = new SilverlightHost();
+            BrowserHttp.Register();
         }
 
         public static Application Current { get; private set; }
