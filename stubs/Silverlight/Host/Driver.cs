@@ -278,6 +278,8 @@ namespace PluginHost
         /// <summary>Runs one typed command, then the UI queue; false when the program has ended.</summary>
         public static bool Run(string line)
         {
+            // The caller's thread is the UI thread even where a test framework set its own context.
+            Dispatcher.Current.Attach();
             line = line.Trim();
             if (line.Length == 0 || line.StartsWith("//"))
                 return true;
