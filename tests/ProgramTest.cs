@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.IO.IsolatedStorage;
 using System.Linq;
-using System.Threading;
 using System.Windows;
 using PluginHost;
 using UnderGradFlash;
@@ -21,8 +20,6 @@ namespace UnderGradFlash.Tests
         static readonly string data = Path.Combine(Path.GetTempPath(), "ugf-tests-" + Environment.ProcessId);
 
         protected StringWriter Output = new StringWriter();
-
-        SynchronizationContext ui;
 
         static ProgramTest()
         {
@@ -48,7 +45,6 @@ namespace UnderGradFlash.Tests
             Output = new StringWriter();
             Driver.Output = Output;
             Driver.Reset();
-            ui = SynchronizationContext.Current;
             Settings.Instance.Reload();
             App = new App();
             App.ShowMainPage();
@@ -56,13 +52,10 @@ namespace UnderGradFlash.Tests
         }
 
         /// <summary>
-        /// Runs typed commands, failing on any error the host reports. The test method runs under
-        /// xunit's own context, so the UI queue's is put back first (background workers report
-        /// through it).
+        /// Runs typed commands, failing on any error the host reports.
         /// </summary>
         protected void Run(params string[] commands)
         {
-            SynchronizationContext.SetSynchronizationContext(ui);
             foreach (var command in commands)
             {
                 Driver.Run(command);

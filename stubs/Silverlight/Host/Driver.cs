@@ -296,9 +296,6 @@ namespace PluginHost
             var space = line.IndexOf(' ');
             var verb = space < 0 ? line : line.Substring(0, space);
             var rest = space < 0 ? "" : line.Substring(space + 1).Trim();
-            // The caller's thread is the UI thread: workers started by the command report back
-            // through its queue, even when a test framework has set another context meanwhile.
-            Dispatcher.Current.Attach();
             try
             {
                 switch (verb)
