@@ -50,8 +50,6 @@ namespace System.Windows.Controls.Primitives
             set { SetValue(IsCheckedProperty, value); }
         }
 
-        public bool IsThreeState { get; set; }
-
         public event RoutedEventHandler Checked;
 
         public event RoutedEventHandler Unchecked;
@@ -90,7 +88,6 @@ namespace System.Windows.Controls
 
     public class HyperlinkButton : ButtonBase
     {
-        public Uri NavigateUri { get; set; }
     }
 
     public class CheckBox : ToggleButton

@@ -83,10 +83,6 @@ namespace System.Windows.Controls
 
         public Thickness Padding { get; set; }
 
-        public bool IsTabStop { get; set; }
-
-        public int TabIndex { get; set; }
-
         public HorizontalAlignment HorizontalContentAlignment { get; set; }
 
         public VerticalAlignment VerticalContentAlignment { get; set; }

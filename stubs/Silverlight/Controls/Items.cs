@@ -30,17 +30,6 @@ namespace System.Windows.Controls
             var index = owner.containerItems.IndexOf(item);
             return index < 0 ? null : owner.containers[index];
         }
-
-        public DependencyObject ContainerFromIndex(int index)
-        {
-            return index >= 0 && index < owner.containers.Count ? owner.containers[index] : null;
-        }
-
-        public object ItemFromContainer(DependencyObject container)
-        {
-            var index = owner.containers.IndexOf(container);
-            return index < 0 ? null : owner.containerItems[index];
-        }
     }
 
     [ContentProperty("Items")]
@@ -83,10 +72,6 @@ namespace System.Windows.Controls
         }
 
         public Style ItemContainerStyle { get; set; }
-
-        public ItemsPanelTemplate ItemsPanel { get; set; }
-
-        public string DisplayMemberPath { get; set; }
 
         public ItemContainerGenerator ItemContainerGenerator { get; private set; }
 
@@ -329,8 +314,6 @@ namespace System.Windows.Controls.Primitives
             set { SelectedItem = value; }
         }
 
-        public string SelectedValuePath { get; set; }
-
         public event SelectionChangedEventHandler SelectionChanged;
 
         /// <summary>Makes the given items the whole selection, raising SelectionChanged once.</summary>
@@ -461,10 +444,6 @@ namespace System.Windows.Controls
 
     public class ComboBox : Selector
     {
-        public bool IsDropDownOpen { get; set; }
-
-        public double MaxDropDownHeight { get; set; }
-
         public event EventHandler DropDownClosed;
 
         protected override DependencyObject GetContainerForItemOverride()

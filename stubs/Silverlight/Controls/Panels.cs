@@ -82,7 +82,6 @@ namespace System.Windows.Controls
     {
         public static readonly DependencyProperty LeftProperty = DependencyProperty.RegisterAttached("Left", typeof(double), typeof(Canvas), new PropertyMetadata(0.0));
         public static readonly DependencyProperty TopProperty = DependencyProperty.RegisterAttached("Top", typeof(double), typeof(Canvas), new PropertyMetadata(0.0));
-        public static readonly DependencyProperty ZIndexProperty = DependencyProperty.RegisterAttached("ZIndex", typeof(int), typeof(Canvas), null);
 
         public static double GetLeft(UIElement element) { return (double)element.GetValue(LeftProperty); }
 
@@ -91,10 +90,6 @@ namespace System.Windows.Controls
         public static double GetTop(UIElement element) { return (double)element.GetValue(TopProperty); }
 
         public static void SetTop(UIElement element, double length) { element.SetValue(TopProperty, length); }
-
-        public static int GetZIndex(UIElement element) { return (int)element.GetValue(ZIndexProperty); }
-
-        public static void SetZIndex(UIElement element, int value) { element.SetValue(ZIndexProperty, value); }
     }
 
     public class StackPanel : Panel
@@ -131,7 +126,6 @@ namespace System.Windows.Controls
         public static readonly DependencyProperty RowProperty = DependencyProperty.RegisterAttached("Row", typeof(int), typeof(Grid), null);
         public static readonly DependencyProperty ColumnProperty = DependencyProperty.RegisterAttached("Column", typeof(int), typeof(Grid), null);
         public static readonly DependencyProperty RowSpanProperty = DependencyProperty.RegisterAttached("RowSpan", typeof(int), typeof(Grid), new PropertyMetadata(1));
-        public static readonly DependencyProperty ColumnSpanProperty = DependencyProperty.RegisterAttached("ColumnSpan", typeof(int), typeof(Grid), new PropertyMetadata(1));
 
         public Grid()
         {
@@ -152,8 +146,6 @@ namespace System.Windows.Controls
         public static void SetColumn(FrameworkElement element, int value) { element.SetValue(ColumnProperty, value); }
 
         public static void SetRowSpan(FrameworkElement element, int value) { element.SetValue(RowSpanProperty, value); }
-
-        public static void SetColumnSpan(FrameworkElement element, int value) { element.SetValue(ColumnSpanProperty, value); }
     }
 
     [ContentProperty("Child")]
@@ -221,6 +213,5 @@ namespace System.Windows.Controls
 
     public class GridSplitter : Control
     {
-        public bool ShowsPreview { get; set; }
     }
 }

@@ -177,12 +177,6 @@ namespace System.Windows.Documents
         }
     }
 
-    public enum LogicalDirection
-    {
-        Backward = 0,
-        Forward = 1
-    }
-
     public class TextPointer
     {
         internal readonly RichTextBox Owner;
@@ -197,12 +191,6 @@ namespace System.Windows.Documents
         public int CompareTo(TextPointer position)
         {
             return Offset.CompareTo(position.Offset);
-        }
-
-        public TextPointer GetPositionAtOffset(int offset, LogicalDirection direction)
-        {
-            var target = Offset + offset;
-            return target < 0 || target > Owner.TextLength ? null : new TextPointer(Owner, target);
         }
     }
 
@@ -289,16 +277,6 @@ namespace System.Windows.Controls
         public TextWrapping TextWrapping { get; set; }
 
         public ScrollBarVisibility VerticalScrollBarVisibility { get; set; }
-
-        public TextPointer ContentStart
-        {
-            get { return new TextPointer(this, 0); }
-        }
-
-        public TextPointer ContentEnd
-        {
-            get { return new TextPointer(this, TextLength); }
-        }
 
         public event ContentChangedEventHandler ContentChanged;
 

@@ -76,24 +76,15 @@ namespace System.Windows.Controls
 
         public bool AcceptsReturn { get; set; }
 
-        public int MaxLength { get; set; }
-
         public TextWrapping TextWrapping { get; set; }
 
         public TextAlignment TextAlignment { get; set; }
 
         public ScrollBarVisibility VerticalScrollBarVisibility { get; set; }
 
-        public ScrollBarVisibility HorizontalScrollBarVisibility { get; set; }
-
         public int SelectionStart { get; set; }
 
         public int SelectionLength { get; set; }
-
-        public string SelectedText
-        {
-            get { return Text.Substring(SelectionStart, SelectionLength); }
-        }
 
         public event TextChangedEventHandler TextChanged;
 

@@ -17,12 +17,6 @@ namespace System.Windows.Controls
 
         public object Title { get; set; }
 
-        public bool HasCloseButton { get; set; }
-
-        public Brush OverlayBrush { get; set; }
-
-        public double OverlayOpacity { get; set; }
-
         internal bool IsOpen { get; private set; }
 
         public bool? DialogResult
@@ -80,8 +74,6 @@ namespace System.Windows.Controls
     {
         public string Filter { get; set; }
 
-        public int FilterIndex { get; set; }
-
         public bool Multiselect { get; set; }
 
         public FileInfo File { get; private set; }
@@ -101,13 +93,16 @@ namespace System.Windows.Controls
     {
         public static readonly DependencyProperty ToolTipProperty = DependencyProperty.RegisterAttached("ToolTip", typeof(object), typeof(ToolTipService), null);
 
-        public static object GetToolTip(DependencyObject element) { return element.GetValue(ToolTipProperty); }
-
         public static void SetToolTip(DependencyObject element, object value) { element.SetValue(ToolTipProperty, value); }
     }
 
     public class ProgressBar : Primitives.RangeBase
     {
+        public ProgressBar()
+        {
+            Maximum = 100;
+        }
+
         public bool IsIndeterminate { get; set; }
     }
 
@@ -138,8 +133,6 @@ namespace System.Windows.Controls
     {
         public Uri Source { get; set; }
 
-        public bool AutoPlay { get; set; }
-
         public Stretch Stretch { get; set; }
 
         public event RoutedEventHandler MediaOpened;
@@ -149,10 +142,6 @@ namespace System.Windows.Controls
         public event EventHandler<ExceptionRoutedEventArgs> MediaFailed;
 
         public void Play()
-        {
-        }
-
-        public void Pause()
         {
         }
 
@@ -176,10 +165,6 @@ namespace System.Windows.Controls.Primitives
         public double Minimum { get; set; }
 
         public double Maximum { get; set; }
-
-        public double SmallChange { get; set; }
-
-        public double LargeChange { get; set; }
 
         public double Value
         {

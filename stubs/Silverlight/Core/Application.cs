@@ -33,11 +33,6 @@ namespace System.Windows
 
         public SilverlightHost Host { get; private set; }
 
-        public bool IsRunningOutOfBrowser
-        {
-            get { return true; }
-        }
-
         public UIElement RootVisual
         {
             get { return rootVisual; }
@@ -53,8 +48,6 @@ namespace System.Windows
         public event StartupEventHandler Startup;
 
         public event EventHandler Exit;
-
-        public event EventHandler<ApplicationUnhandledExceptionEventArgs> UnhandledException;
 
         internal void RaiseStartup()
         {
@@ -82,10 +75,6 @@ namespace System.Windows
 
     public class ClosingEventArgs : CancelEventArgs
     {
-        public bool IsCancelable
-        {
-            get { return true; }
-        }
     }
 
     /// <summary>The out-of-browser main window; Close ends the program.</summary>
@@ -119,10 +108,6 @@ namespace System.Windows
             IsClosed = true;
             PluginHost.Driver.Print("[main window closed]");
             Application.Current.RaiseExit();
-        }
-
-        public void DragMove()
-        {
         }
     }
 
@@ -182,7 +167,5 @@ namespace System.Windows.Interop
         {
             get { return 768; }
         }
-
-        public event EventHandler Resized;
     }
 }

@@ -91,11 +91,6 @@ namespace System.Windows.Data
 
         internal Binding Binding { get; private set; }
 
-        public object DataItem
-        {
-            get { return leaf; }
-        }
-
         internal bool UsesDataContext
         {
             get { return Binding.Source == null && Binding.ElementName == null && !Binding.FromTemplatedParent; }

@@ -153,17 +153,6 @@ namespace System.Windows
                 RaisePropertyChanged(dp, old, value);
         }
 
-        public void ClearValue(DependencyProperty dp)
-        {
-            var old = GetValue(dp);
-            values.Remove(dp);
-            if (bindings != null)
-                bindings.Remove(dp);
-            var value = GetValue(dp);
-            if (!Equals(old, value))
-                RaisePropertyChanged(dp, old, value);
-        }
-
         internal void RaisePropertyChanged(DependencyProperty dp, object old, object value)
         {
             var args = new DependencyPropertyChangedEventArgs(dp, old, value);

@@ -15,13 +15,6 @@ namespace System.Windows
 
     public delegate void RoutedEventHandler(object sender, RoutedEventArgs e);
 
-    public sealed class RoutedEvent
-    {
-        internal RoutedEvent(string name) { Name = name; }
-
-        internal string Name { get; private set; }
-    }
-
     public class RoutedPropertyChangedEventArgs<T> : RoutedEventArgs
     {
         public RoutedPropertyChangedEventArgs(T oldValue, T newValue)
@@ -56,13 +49,6 @@ namespace System.Windows
     }
 
     public delegate void StartupEventHandler(object sender, StartupEventArgs e);
-
-    public class ApplicationUnhandledExceptionEventArgs : EventArgs
-    {
-        public Exception ExceptionObject { get; internal set; }
-
-        public bool Handled { get; set; }
-    }
 
     public class DragEventArgs : RoutedEventArgs
     {
@@ -122,8 +108,6 @@ namespace System.Windows.Input
     public class KeyEventArgs : RoutedEventArgs
     {
         public Key Key { get; internal set; }
-
-        public int PlatformKeyCode { get; internal set; }
     }
 
     public delegate void KeyEventHandler(object sender, KeyEventArgs e);

@@ -113,12 +113,6 @@ namespace System.Windows
 
     public class DataTemplate : FrameworkTemplate
     {
-        public Type DataType { get; set; }
-
-        public DependencyObject LoadContent()
-        {
-            return Load(null);
-        }
     }
 
     /// <summary>A data template whose items have children: ItemsSource is read from each item.</summary>
@@ -153,9 +147,5 @@ namespace System.Windows.Controls
     public sealed class ControlTemplate : FrameworkTemplate
     {
         public Type TargetType { get; set; }
-    }
-
-    public sealed class ItemsPanelTemplate : FrameworkTemplate
-    {
     }
 }

@@ -228,11 +228,6 @@ namespace System.Windows
         public event RoutedEventHandler LostFocus { add { AddRoutedHandler("LostFocus", value); } remove { RemoveRoutedHandler("LostFocus", value); } }
         public event DragEventHandler Drop { add { AddRoutedHandler("Drop", value); } remove { RemoveRoutedHandler("Drop", value); } }
 
-        public void AddHandler(RoutedEvent routedEvent, Delegate handler, bool handledEventsToo)
-        {
-            AddRoutedHandler(routedEvent.Name, handler, handledEventsToo);
-        }
-
         // ---- input helpers ----
 
         public bool CaptureMouse()
@@ -279,13 +274,6 @@ namespace System.Windows
         {
         }
 
-        public void InvalidateArrange()
-        {
-        }
-
-        public void InvalidateMeasure()
-        {
-        }
     }
 
     public class FrameworkElement : UIElement
@@ -336,10 +324,6 @@ namespace System.Windows
         public double MinWidth { get; set; }
 
         public double MinHeight { get; set; }
-
-        public double MaxWidth { get; set; }
-
-        public double MaxHeight { get; set; }
 
         public double ActualWidth
         {
@@ -417,11 +401,7 @@ namespace System.Windows
 
         public event RoutedEventHandler Loaded;
 
-        public event RoutedEventHandler Unloaded;
-
         public event SizeChangedEventHandler SizeChanged;
-
-        public event EventHandler LayoutUpdated;
 
         internal void RaiseLoaded()
         {
@@ -523,11 +503,6 @@ namespace System.Windows
             var expression = new BindingExpression(this, dp, binding);
             SetBindingExpression(dp, expression);
             return expression;
-        }
-
-        public BindingExpression GetBindingExpression(DependencyProperty dp)
-        {
-            return FindBindingExpression(dp);
         }
 
         public override string ToString()

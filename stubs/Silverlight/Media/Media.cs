@@ -181,10 +181,6 @@ namespace System.Windows.Media
 
         public double ScaleY { get; set; }
 
-        public double CenterX { get; set; }
-
-        public double CenterY { get; set; }
-
         public override Point Transform(Point point)
         {
             return new Point(point.X * ScaleX, point.Y * ScaleY);
@@ -202,11 +198,7 @@ namespace System.Windows.Media
 
     public sealed class PlaneProjection : Projection
     {
-        public double RotationX { get; set; }
-
         public double RotationY { get; set; }
-
-        public double RotationZ { get; set; }
     }
 
     public abstract class Geometry : DependencyObject
@@ -317,10 +309,6 @@ namespace System.Windows.Media.Animation
 
         public Duration Duration { get; set; }
 
-        public TimeSpan? BeginTime { get; set; }
-
-        public bool AutoReverse { get; set; }
-
         public event EventHandler Completed;
 
         internal void RaiseCompleted()
@@ -335,8 +323,6 @@ namespace System.Windows.Media.Animation
         public double? From { get; set; }
 
         public double? To { get; set; }
-
-        public double? By { get; set; }
     }
 
     public sealed class TimelineCollection : List<Timeline>
@@ -358,11 +344,7 @@ namespace System.Windows.Media.Animation
 
         public static void SetTargetName(Timeline element, string name) { element.TargetName = name; }
 
-        public static string GetTargetName(Timeline element) { return element.TargetName; }
-
         public static void SetTargetProperty(Timeline element, PropertyPath path) { element.TargetProperty = path.Path; }
-
-        public static PropertyPath GetTargetProperty(Timeline element) { return new PropertyPath(element.TargetProperty); }
 
         public void Begin()
         {
@@ -399,9 +381,5 @@ namespace System.Windows.Shapes
     }
 
     public sealed class Rectangle : Shape
-    {
-        public double RadiusX { get; set; }
-
-        public double RadiusY { get; set; }
-    }
+    {    }
 }

@@ -10,11 +10,6 @@ namespace System.Windows.Printing
         public UIElement PageVisual { get; set; }
 
         public bool HasMorePages { get; set; }
-
-        public Size PrintableArea
-        {
-            get { return new Size(816, 1056); }
-        }
     }
 
     public sealed class EndPrintEventArgs : EventArgs

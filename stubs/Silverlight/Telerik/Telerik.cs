@@ -112,11 +112,7 @@ namespace Telerik.Windows.Controls.DragDrop
         public static readonly DependencyProperty AllowDragProperty = DependencyProperty.RegisterAttached("AllowDrag", typeof(bool), typeof(RadDragAndDropManager), null);
         public static readonly DependencyProperty AllowDropProperty = DependencyProperty.RegisterAttached("AllowDrop", typeof(bool), typeof(RadDragAndDropManager), null);
 
-        public static bool GetAllowDrag(DependencyObject obj) { return (bool)obj.GetValue(AllowDragProperty); }
-
         public static void SetAllowDrag(DependencyObject obj, bool value) { obj.SetValue(AllowDragProperty, value); }
-
-        public static bool GetAllowDrop(DependencyObject obj) { return (bool)obj.GetValue(AllowDropProperty); }
 
         public static void SetAllowDrop(DependencyObject obj, bool value) { obj.SetValue(AllowDropProperty, value); }
 
