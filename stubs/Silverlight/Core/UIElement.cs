@@ -131,18 +131,6 @@ namespace System.Windows
         {
         }
 
-        /// <summary>True when this element and all its parents are visible.</summary>
-        internal bool IsShown
-        {
-            get
-            {
-                for (DependencyObject e = this; e is UIElement; e = ((UIElement)e).parent)
-                    if (((UIElement)e).Visibility != Visibility.Visible)
-                        return false;
-                return isLive;
-            }
-        }
-
         internal IEnumerable<UIElement> Descendants()
         {
             foreach (var child in VisualChildren.ToList())
@@ -173,12 +161,6 @@ namespace System.Windows
             var index = list.FindLastIndex(h => Equals(h.Item1, handler));
             if (index >= 0)
                 list.RemoveAt(index);
-        }
-
-        internal bool HasHandlers(string name)
-        {
-            List<Tuple<Delegate, bool>> list;
-            return handlers.TryGetValue(name, out list) && list.Count > 0;
         }
 
         /// <summary>Calls this element's handlers of one event, in the order they were added.</summary>
@@ -215,8 +197,6 @@ namespace System.Windows
         internal virtual void OnRoutedEvent(string name, RoutedEventArgs e)
         {
         }
-
-        internal static readonly string MouseLeftButtonDownEvent = "MouseLeftButtonDown";
 
         public event MouseButtonEventHandler MouseLeftButtonDown { add { AddRoutedHandler("MouseLeftButtonDown", value); } remove { RemoveRoutedHandler("MouseLeftButtonDown", value); } }
         public event MouseButtonEventHandler MouseLeftButtonUp { add { AddRoutedHandler("MouseLeftButtonUp", value); } remove { RemoveRoutedHandler("MouseLeftButtonUp", value); } }
@@ -392,11 +372,6 @@ namespace System.Windows
                 if (value != null)
                     value.Owner = this;
             }
-        }
-
-        internal bool HasResources
-        {
-            get { return resources != null; }
         }
 
         public event RoutedEventHandler Loaded;
