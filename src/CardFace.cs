@@ -141,19 +141,13 @@ namespace UnderGradFlash
                     if ((bool?)r.Attribute("Underline") == true)
                         run.TextDecorations = TextDecorations.Underline;
                     if (r.Attribute("Color") != null)
-                        run.Foreground = new SolidColorBrush(ParseColor((string)r.Attribute("Color")));
+                        run.Foreground = new SolidColorBrush(Settings.ParseColor((string)r.Attribute("Color")));
                     paragraph.Inlines.Add(run);
                 }
                 box.Blocks.Add(paragraph);
             }
             new RTBController(box);
             return box;
-        }
-
-        static Color ParseColor(string text)
-        {
-            var value = uint.Parse(text.TrimStart('#'), NumberStyles.HexNumber, CultureInfo.InvariantCulture);
-            return Color.FromArgb((byte)(value >> 24), (byte)(value >> 16), (byte)(value >> 8), (byte)value);
         }
 
         /// <summary>

@@ -151,7 +151,10 @@ namespace UnderGradFlash
             return Gradient(ParseColor(colors[0]), ParseColor(colors[1]));
         }
 
-        static Color ParseColor(string text)
+        /// <summary>
+        /// A colour written as #AARRGGBB (as Color.ToString writes it).
+        /// </summary>
+        internal static Color ParseColor(string text)
         {
             var value = uint.Parse(text.TrimStart('#'), NumberStyles.HexNumber, CultureInfo.InvariantCulture);
             return Color.FromArgb((byte)(value >> 24), (byte)(value >> 16), (byte)(value >> 8), (byte)value);
