@@ -134,11 +134,10 @@ namespace System.Windows.Input
         public static ModifierKeys Modifiers { get; internal set; }
     }
 
-    /// <summary>The pointer's state: the element that captured it and where it is.</summary>
+    /// <summary>The pointer's state: the element that captured it.</summary>
     internal static class Mouse
     {
         internal static UIElement Captured;
-        internal static Point Position;
     }
 
     public sealed class Cursor

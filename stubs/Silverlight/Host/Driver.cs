@@ -400,9 +400,7 @@ namespace PluginHost
 
         static MouseButtonEventArgs Press(UIElement element, int clickCount)
         {
-            var position = element.RootPosition;
-            Mouse.Position = position;
-            return new MouseButtonEventArgs { Position = position, ClickCount = clickCount };
+            return new MouseButtonEventArgs { Position = element.RootPosition, ClickCount = clickCount };
         }
 
         static void Click(UIElement element)
