@@ -74,7 +74,7 @@ namespace UnderGradFlash
 			   {
 
 			   if (WholeWord.IsChecked == true)
-			      pattern = @"\b" + pattern + @"\b";
+			      pattern = @"\b(?:" + pattern + @")\b";
 
 			   // An invalid pattern throws here and is reported by the catch below.
 			   Regex regex = new Regex(pattern, RegexOptions.IgnoreCase);

@@ -26,6 +26,8 @@ namespace UnderGradFlash
                 Close();
                 return;
             }
+            // Pending edits are saved first, so the faces read from storage show them.
+            App.Instance.Save(false);
             ProgressBar.Maximum = cards.Count;
             var printed = 0;
             var document = new PrintDocument();

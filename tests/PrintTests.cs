@@ -21,11 +21,12 @@ namespace UnderGradFlash.Tests
             Start();
             Run("click btnPrint");
             Assert.DoesNotContain("[printed page", Output.ToString());
-            Run("click S", "click btnPrint");
+            Run("click S", "click BtnAddCard", "click \"Text Box\"");
+            Run("type #" + Regex.Match(Screen(), @"\[(\d+)\] RichTextBox").Groups[1].Value + " Lyon", "click btnPrint");
             var printed = Output.ToString().Substring(Output.ToString().IndexOf("[printed page"));
-            var lines = Regex.Matches(printed, @"\[printed page \d|card\dfront|card\dback|""[QA]\d""").Select(m => m.Value);
+            var lines = Regex.Matches(printed, @"\[printed page \d|card\dfront|card\dback|""([QA]\d|Lyon)""").Select(m => m.Value);
             Assert.Equal("[printed page 1 card1front \"Q1\" card1back \"A1\" card2front \"Q2\" card2back \"A2\" card3front \"Q3\" card3back \"A3\" card4front \"Q4\" card4back \"A4\" "
-                + "[printed page 2 card1front \"Q5\" card1back \"A5\" card2front \"Q6\" card2back \"A6\" card3front card3back card4front card4back", string.Join(" ", lines));
+                + "[printed page 2 card1front \"Q5\" card1back \"A5\" card2front \"Q6\" card2back \"A6\" card3front \"Lyon\" card3back card4front card4back", string.Join(" ", lines));
         }
     }
 }

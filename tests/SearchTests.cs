@@ -71,6 +71,8 @@ namespace UnderGradFlash.Tests
             Assert.Equal(0, Results());
             Run("click CaseSensitive", "type SearchText Paris", "click WholeWord", "click Search");
             Assert.Equal(1, Results());
+            Run("type SearchText Pari|Rome", "click Search");
+            Assert.Equal(new[] { "Rome" }, Regex.Matches(Screen(), @"DataGridRow[^""]*""(\w+)").Select(m => m.Groups[1].Value));
             Run("click WholeWord", "type SearchText church", "click ScopeFrontOnly", "click Search");
             Assert.Equal("church", Find<AutoCompleteBox>("AutocompleteSearchBox").Text);
             Assert.Equal(0, Results());
