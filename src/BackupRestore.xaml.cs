@@ -123,9 +123,8 @@ namespace UnderGradFlash
             if (e.Result != null)
                 MessageBox.Show(((Exception)(e.Result)).Message);
             this.DialogResult = true;
-            // Done is raised with success true even after an error was shown, so listeners cannot
-            // tell a failed run from a good one by this flag alone.
-            OnDone(new BackupRestoreArgs(RestoreStatus.BackupDone, true));
+            // Done reports success only when the worker stored no error.
+            OnDone(new BackupRestoreArgs(RestoreStatus.BackupDone, e.Result == null));
         }
 
         private void backupWorker_DoWork(object sender, DoWorkEventArgs e)
@@ -213,7 +212,7 @@ namespace UnderGradFlash
             if (e.Result != null)
                 MessageBox.Show(((Exception)(e.Result)).Message);
             this.DialogResult = true;
-            OnDone(new BackupRestoreArgs(RestoreStatus.RestoreDone, true));
+            OnDone(new BackupRestoreArgs(RestoreStatus.RestoreDone, e.Result == null));
         }
 
         private void restoreWorker_DoWork(object sender, DoWorkEventArgs e)
@@ -291,7 +290,7 @@ namespace UnderGradFlash
             if (e.Result != null)
                 MessageBox.Show(((Exception)(e.Result)).Message);
             this.DialogResult = true;
-            OnDone(new BackupRestoreArgs(RestoreStatus.Delete, true));
+            OnDone(new BackupRestoreArgs(RestoreStatus.Delete, e.Result == null));
         }
 
         private void deleteWorker_DoWork(object sender, DoWorkEventArgs e)
@@ -365,7 +364,7 @@ namespace UnderGradFlash
             if (e.Result != null)
                 MessageBox.Show(((Exception)(e.Result)).Message);
             this.DialogResult = true;
-            OnDone(new BackupRestoreArgs(RestoreStatus.IsolatedImported, true));
+            OnDone(new BackupRestoreArgs(RestoreStatus.IsolatedImported, e.Result == null));
         }
 
         private void importWorker_DoWork(object sender, DoWorkEventArgs e)
@@ -440,7 +439,7 @@ namespace UnderGradFlash
             if (e.Result != null)
                 MessageBox.Show(((Exception)(e.Result)).Message);
             this.DialogResult = true;
-            OnDone(new BackupRestoreArgs(RestoreStatus.IsolatedExported, true));
+            OnDone(new BackupRestoreArgs(RestoreStatus.IsolatedExported, e.Result == null));
         }
 
         private void exportWorker_DoWork(object sender, DoWorkEventArgs e)

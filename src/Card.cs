@@ -142,7 +142,7 @@ namespace UnderGradFlash
                     return "New";
                 if (LastViewed == null || NextView == null)
                     return "";
-                if (LastViewed.Value.Date == NextView.Value.Date)
+                if (LastViewed.Value.Date == today && NextView.Value.Date == today)
                     return "Missed";
                 if (LastViewed.Value.Date < today && NextView.Value.Date <= today)
                     return "Review";

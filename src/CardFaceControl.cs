@@ -23,7 +23,7 @@ namespace UnderGradFlash
             {
                 if (isValidImageFile(fileInfo.Extension))
                 {
-                    fileInfo.OpenRead();
+                    fileInfo.OpenRead().Close();
                 }
             }
         }

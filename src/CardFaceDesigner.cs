@@ -201,7 +201,7 @@ namespace UnderGradFlash
                 // replaced.
                 cardFaceDesign.SelectedElement = null;
                 // Before the template is applied there is no host panel. OnApplyTemplate adds the
-                // canvas later in that case.
+                // canvas and registers its elements later in that case.
                 if (cardFaceDesign.canvasBackground == null)
                     return;
 
@@ -330,6 +330,8 @@ namespace UnderGradFlash
             if (this.Canvas != null) 
             {
                 this.canvasBackground.Children.Add(this.Canvas);
+                foreach (var child in this.Canvas.Children)
+                    this.controller.Add(child as FrameworkElement);
             }
 
             Binding bg = new Binding();

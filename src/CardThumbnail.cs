@@ -41,7 +41,11 @@ namespace UnderGradFlash
 
 		private void OnCardFaceChanged()
 		{
-			OnRedraw();
+			// A cleared face draws nothing; the staged canvas of the old one is dropped.
+			if (this.CardFace == null)
+				CleanupCanvas();
+			else
+				OnRedraw();
 		}
 
 		private void OnRedraw(object sender, RoutedEventArgs e)

@@ -35,6 +35,7 @@ namespace UnderGradFlash
             // The popup tree is built on the first Show only; later shows reuse it, so the
             // location passed then does not move the content.
             CreatePopup();
+            Application.Current.Host.Content.Resized += Host_Resized;
             popup.IsOpen = true; 
         }
 
@@ -45,6 +46,7 @@ namespace UnderGradFlash
         {
             // Safe to call before Show or repeatedly; it only hides the popup.
             dialogVisible = false;
+            Application.Current.Host.Content.Resized -= Host_Resized;
             if (popup != null)
                 popup.IsOpen = false;
         }

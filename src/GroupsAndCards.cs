@@ -54,10 +54,12 @@ namespace UnderGradFlash
 
         /// <summary>
         /// Adds the XML element before wrapping it, so the new set is part of the stored document
-        /// and marks the group unsaved.
+        /// and marks the group unsaved. The stored sets are read first, so the new element is not
+        /// read a second time.
         /// </summary>
         public CardSet AddCardSet()
         {
+            _ = CardSets;
             XElement element = new XElement("CardSet");
             StorageElement.Add(element);
             CardSet cardSet = new CardSet(element, this);

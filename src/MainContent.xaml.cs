@@ -414,9 +414,15 @@ namespace UnderGradFlash
             {
                 string extension = f.Extension;
                 if (IsInsertCommandImage(extension))
-                    ImportImage(f.OpenRead(), designer);
+                {
+                    using (var stream = f.OpenRead())
+                        ImportImage(stream, designer);
+                }
                 else if (IsInsertCommandMedia(extension))
-                    ImportMedia(f.OpenRead(), designer);
+                {
+                    using (var stream = f.OpenRead())
+                        ImportMedia(stream, designer);
+                }
             }
         }
 
@@ -526,9 +532,10 @@ namespace UnderGradFlash
             var decorations = selection.GetPropertyValue(Inline.TextDecorationsProperty);
             btnUnderline.IsChecked = decorations is TextDecorationCollection && decorations == TextDecorations.Underline;
 
+            // A font the box does not list leaves it with no selection.
             var font = selection.GetPropertyValue(Inline.FontFamilyProperty) as FontFamily;
             if (font != null)
-                CBoxFonts.SelectedItem = CBoxFonts.Items.Cast<ComboBoxItem>().Where(i => i.Tag as string == font.Source).First();
+                CBoxFonts.SelectedItem = CBoxFonts.Items.Cast<ComboBoxItem>().Where(i => i.Tag as string == font.Source).FirstOrDefault();
 
             // The cast yields null for a mixed selection, and the size box is then left as it was.
             var size = selection.GetPropertyValue(Inline.FontSizeProperty) as double?;
@@ -609,9 +616,11 @@ namespace UnderGradFlash
 
         public void OnInsertMediaFromFile()
         {
-            var stream = BrowseForFile(Strings.Get("mediaFileFilter"));
-            if (stream != null)
-                ImportMedia(stream);
+            using (var stream = BrowseForFile(Strings.Get("mediaFileFilter")))
+            {
+                if (stream != null)
+                    ImportMedia(stream);
+            }
         }
 
         public void OnInsertMediaFromUrl()
@@ -711,6 +720,9 @@ namespace UnderGradFlash
 
         void cmbFonts_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
+            // AddedItems is empty when the selection is cleared, and no font is applied then.
+            if (e.AddedItems.Count == 0)
+                return;
             var font = new FontFamily((e.AddedItems[0] as ComboBoxItem).Tag as string);
             OnFontChanged(font);
         }

@@ -141,9 +141,10 @@ namespace UnderGradFlash
             }
 
             // Stopping autoplay rebuilds the queue from the current statuses, so cards rated
-            // during playback drop out of their old filters.
+            // during playback drop out of their old filters, and shows the card now at this place.
             Initialize();
             updateCounters();
+            BrowseNext(cardIndex);
         }
 
         public void SetCardSets(List<CardSet> cardSets)
@@ -220,10 +221,10 @@ namespace UnderGradFlash
         {
             cardIndexes = new List<int>();
 
-            // A card counts as missed when its last view and its next due view fall on the same
-            // date. Only RecordResponse's failure branch sets them that way.
+            // A card counts as missed when its last view and its next due view both fall on today.
+            // Only RecordResponse's failure branch sets them that way.
             int[] mRecords = (from c in CardQuery
-                              where c.LastViewed != null && c.NextView != null && c.LastViewed.Value.Date == c.NextView.Value.Date
+                              where c.LastViewed != null && c.NextView != null && c.LastViewed.Value.Date == DateTime.Now.Date && c.NextView.Value.Date == DateTime.Now.Date
                               select CardQuery.IndexOf(c)).ToArray();
             if (bshuffle)
                 mRecords = shuffleValues(mRecords);
@@ -259,8 +260,10 @@ namespace UnderGradFlash
 
             DateTime today = DateTime.Now.Date;
 
+            // A card failed on an earlier day is a due review, not a missed card, so it is queued
+            // once.
             int[] mRecords = (from c in CardQuery
-                              where c.LastViewed != null && c.NextView != null && c.LastViewed.Value.Date == c.NextView.Value.Date
+                              where c.LastViewed != null && c.NextView != null && c.LastViewed.Value.Date == today && c.NextView.Value.Date == today
                               select CardQuery.IndexOf(c)).ToArray();
             if (bshuffle)
                 mRecords = shuffleValues(mRecords);
@@ -294,7 +297,7 @@ namespace UnderGradFlash
             DateTime today = DateTime.Now.Date;
 
             int mCount = (from c in CardQuery
-                          where c.LastViewed != null && c.NextView != null && c.LastViewed.Value.Date == c.NextView.Value.Date
+                          where c.LastViewed != null && c.NextView != null && c.LastViewed.Value.Date == today && c.NextView.Value.Date == today
                           select c).Count();
             int rCount = (from c in CardQuery
                           where c.LastViewed != null && c.LastViewed.Value.Date < today && c.NextView != null && c.NextView.Value.Date <= today

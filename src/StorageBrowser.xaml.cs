@@ -361,7 +361,7 @@ namespace UnderGradFlash
                     paragraph.Inlines.Add(run);
                     richTextBox.Blocks.Add(paragraph);
 
-                    newLetterElement = XElement.Parse("<IG/>");
+                    newLetterElement = XElement.Parse("<IG xmlns=\"http://SytaZo.ZFlash\"/>");
                     Storage.SaveTextAsset(newLetterElement, richTextBox);
                     newCardElement.Add(newLetterElement);
 
@@ -388,9 +388,9 @@ namespace UnderGradFlash
                         }
                         catch
                         {
-                            // A failed read turns into an empty line, which is added as an answer
-                            // paragraph, and reading carries on.
-                            line = String.Empty;
+                            // A failed read ends the import with its error, as a failed read of a
+                            // question line does.
+                            throw;
                         }
                     }
 
@@ -484,10 +484,10 @@ namespace UnderGradFlash
                 // Listeners get a null set before the tree is cleared, so they drop their view
                 // first.
                 RaiseSelectedCardSetChanged(null, false);
-                TreeViewStorage.ItemsSource = null;
-                // cardGroups stays null until the next Load. CardGroups, TotalCardCount,
-                // ClearDirtyCardGroups and the selection helpers all need a prior Load.
-                cardGroups = null;
+                // The tree shows an empty collection until the next Load, so groups can still be
+                // added, deleted, printed and counted.
+                cardGroups = new ObservableCollection<CardGroup>();
+                TreeViewStorage.ItemsSource = cardGroups;
                 ModifiedItemsContainer.Items.Clear();
                 Storage.IsDirty = false;
                 break;

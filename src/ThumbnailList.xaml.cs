@@ -27,7 +27,7 @@ namespace UnderGradFlash
             get { return ListBoxCardThumbnails.SelectedItems; }
             set
             {
-                ListBoxCardThumbnails.SelectedItem = value[0];
+                ListBoxCardThumbnails.SelectedItem = value.Count > 0 ? value[0] : null;
                 for (int i = 1; i < value.Count; i++)
                     ListBoxCardThumbnails.SelectedItems.Add(value[i]);
             }

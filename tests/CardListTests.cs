@@ -100,6 +100,9 @@ namespace UnderGradFlash.Tests
             Run("drag 1 onto ListBoxCardThumbnails");
             Assert.Equal("A,C,B", Labels());
             Assert.Equal("1,2,3*", Numbers());
+            // Emptied, the selection comes back to the card that was selected.
+            Find<ThumbnailList>("ThumbnailList").SelectedCards = new Card[0];
+            Assert.Equal("1,2,3*", Numbers());
         }
 
         [Fact]

@@ -2,6 +2,9 @@ using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
 using System.Windows.Controls;
+using System.Windows.Documents;
+using System.Windows.Media;
+using PluginHost;
 using Xunit;
 
 namespace UnderGradFlash.Tests
@@ -41,6 +44,8 @@ namespace UnderGradFlash.Tests
             var text = "#" + Id("RichTextBox");
             Run("type " + text + " Paris");
             Assert.NotSame(thumbnail, card.FrontFace.Thumbnail);
+            var shown = (CardThumbnail)Driver.Find("#" + Id(@"CardThumbnail\s"));
+            Assert.Same(card.FrontFace.Thumbnail, ((Image)((Border)shown.Content).Child).Source);
             Run("click BtnInsertImage", "click \"Add Photo From Website\"", "type TxtBox http://127.0.0.1:9/p.png", "click OKButton");
             Run("drag #" + Id("ImageAsset") + " by 30,40");
             text = "#" + Id("RichTextBox");
@@ -62,6 +67,8 @@ namespace UnderGradFlash.Tests
             Assert.Contains("ImageAsset at 0,0 size 650x500", screen);
             Assert.Contains("MediaPlayer at 0,0 size 256x192", screen);
             Assert.Contains("MediaPlayer at 0,0 size 266x212", screen);
+            // A thumbnail whose face is cleared keeps its last picture.
+            ((CardThumbnail)Driver.Find("#" + Id(@"CardThumbnail\s"))).CardFace = null;
         }
 
         [Fact]
@@ -93,6 +100,11 @@ namespace UnderGradFlash.Tests
             screen = Screen();
             Assert.Contains("btnUnderline \"U\" checked", screen);
             Assert.Contains("\"Blue\" selected", screen);
+            // Text in a font the box does not list leaves the box empty.
+            Run("select CBoxFonts 0");
+            Find<RichTextBox>(text).Selection.ApplyPropertyValue(Inline.FontFamilyProperty, new FontFamily("Comic Sans MS"));
+            Run("select " + text + " Paris", "select " + text + " Nice");
+            Assert.Null(Find<ComboBox>("CBoxFonts").SelectedItem);
 
             Run("click BtnSave");
             Start();

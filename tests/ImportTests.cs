@@ -2,6 +2,7 @@ using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
 using System.Windows;
+using System.Xml.Linq;
 using Xunit;
 
 namespace UnderGradFlash.Tests
@@ -43,6 +44,9 @@ namespace UnderGradFlash.Tests
             ImportIntoNewSet("Questions for week 1", "- What is 2+2?", "four", "- Capital of France?", "Paris", "a city", "- Colour of the sky?", "blue");
             Assert.Contains("[MessageBox] AssetBrowserImportCompletedTitle: AssetBrowserImportCompleted", Output.ToString());
             Assert.True(Application.Current.MainWindow.IsClosed);
+            // The question's element is in the card's namespace, as the answer's is.
+            var card = XDocument.Parse(StoredData()).Descendants().First(e => e.Name.LocalName == "C");
+            Assert.All(card.Elements(), e => Assert.Equal(card.Name.Namespace, e.Name.Namespace));
 
             Assert.Equal(new[]
             {

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Text.RegularExpressions;
 using System.Windows.Controls;
 using Xunit;
@@ -94,6 +95,15 @@ namespace UnderGradFlash.Tests
             Assert.Equal("2 new, 0 missed, 2 correct", Counters());
             Run("click BtnResetToNew");
             Assert.Equal("4 new, 0 missed, 0 correct", Counters());
+
+            // A card failed on an earlier day is due for review, and queued once.
+            Run("click BtnFail", "click BtnEndPlay");
+            var failed = Find<CardThumbnailListBox>("ListBoxCardThumbnails").ItemsSource.Cast<Card>().Single(c => c.LastViewed != null);
+            failed.LastViewed = failed.NextView = DateTime.Now.Date.AddDays(-1);
+            Run("click BtnPlay");
+            Assert.Equal("1/4 Q2", Shown());
+            Assert.Equal("3 new, 0 missed, 0 correct", Counters());
+            Assert.Equal("1", Text("txtReview"));
         }
 
         [Fact]
@@ -136,6 +146,12 @@ namespace UnderGradFlash.Tests
             Run("click GoodButton");
             Assert.Equal("3 new, 0 missed, 1 correct", Counters());
             Assert.Equal("1/3 Q2", Shown());
+            // Stopping rebuilds the queue, new cards before missed ones, and shows the card now at
+            // the same place.
+            Run("click BtnFail");
+            Assert.Equal("2/3 Q3", Shown());
+            Run("click btnPlay");
+            Assert.Equal("2/3 Q4", Shown());
         }
 
         [Fact]

@@ -51,6 +51,10 @@ namespace UnderGradFlash.Tests
             Run("click AssetBrowserNewGroupName");
             Assert.DoesNotContain("TxtBlockTitlebarLabel", Screen());
             Assert.Contains("CardSetPlaceholder", Screen());
+
+            // A set added to a group whose sets were not read yet is listed once.
+            var group = Storage.CreateCardGroup("Physics");
+            Assert.Same(group.AddCardSet(), group.CardSets.Single());
         }
 
         [Fact]
@@ -75,8 +79,10 @@ namespace UnderGradFlash.Tests
             Assert.Empty(Tree());
             Run("click myBackupDataButton");
             Assert.Equal(new[] { "AssetBrowserNewGroupName", "AssetBrowserNewSetName" }, Tree());
-            Run("click myUnloadDataButton");
+            Run("click myUnloadDataButton", "click btnPrint", "click BtnDelete");
             Assert.Empty(Tree());
+            Run("click BtnNew", "click AssetBrowserMenuNewGroup");
+            Assert.Equal(new[] { "AssetBrowserNewGroupName" }, Tree());
             Run("click myLoadDataButton");
             Assert.Equal(new[] { "AssetBrowserNewGroupName", "AssetBrowserNewSetName" }, Tree());
         }

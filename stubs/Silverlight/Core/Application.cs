@@ -167,5 +167,8 @@ namespace System.Windows.Interop
         {
             get { return 768; }
         }
+
+        /// <summary>The plug-in area keeps its size here, so this is never raised.</summary>
+        public event EventHandler Resized { add { } remove { } }
     }
 }
