@@ -220,11 +220,12 @@ namespace UnderGradFlash
         private void InitializeMissedToday(bool bshuffle)
         {
             cardIndexes = new List<int>();
+            DateTime today = DateTime.Now.Date;
 
             // A card counts as missed when its last view and its next due view both fall on today.
             // Only RecordResponse's failure branch sets them that way.
             int[] mRecords = (from c in CardQuery
-                              where c.LastViewed != null && c.NextView != null && c.LastViewed.Value.Date == DateTime.Now.Date && c.NextView.Value.Date == DateTime.Now.Date
+                              where c.LastViewed != null && c.NextView != null && c.LastViewed.Value.Date == today && c.NextView.Value.Date == today
                               select CardQuery.IndexOf(c)).ToArray();
             if (bshuffle)
                 mRecords = shuffleValues(mRecords);
