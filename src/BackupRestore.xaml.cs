@@ -45,13 +45,13 @@ namespace UnderGradFlash
         /// <returns></returns>
         static long GetSize(StorageSystem s, string folder)
         {
-            // The build-info file counts toward the total even when it is missing only if
-            // GetFileSize tolerates that; the records folder is checked first so an absent folder
+            // The data file counts toward the total even when it is missing only if
+            // GetFileSize tolerates that; the pictures folder is checked first so an absent folder
             // adds nothing instead of throwing.
-            long size=s.GetFileSize(Path.Combine(folder, Global.BuildInfoFileName));
-            if (s.DirectoryExists(Path.Combine (folder,Global.RecordsFolder)))
-                foreach (string di in s.GetFileNames(Path.Combine(folder, Global.RecordsFolder)))
-                    size += s.GetFileSize(Path.Combine(Path.Combine(folder, Global.RecordsFolder), di));
+            long size=s.GetFileSize(Path.Combine(folder, Global.DataFileName));
+            if (s.DirectoryExists(Path.Combine (folder,Global.PicturesFolder)))
+                foreach (string di in s.GetFileNames(Path.Combine(folder, Global.PicturesFolder)))
+                    size += s.GetFileSize(Path.Combine(Path.Combine(folder, Global.PicturesFolder), di));
             return size;
         }
         /// <summary>
@@ -81,7 +81,7 @@ namespace UnderGradFlash
             try
             {
                 // The empty folder measures the live data at the storage root, so the space
-                // request covers one full snapshot of the build-info file plus every record file.
+                // request covers one full snapshot of the data file plus every picture file.
                 long size = GetSize(Storage.MainStorage, "");
                 if (Storage.BackupStorage.RequestFreeSpace(size))
                 {
@@ -89,7 +89,7 @@ namespace UnderGradFlash
                     progressBar1.Minimum = 0;
                     // The bar maximum is the number of files the worker will copy, because each
                     // copied file reports exactly one progress step.
-                    progressBar1.Maximum =Storage.MainStorage.GetFileNames(Global.StudentsData).Count ();
+                    progressBar1.Maximum =Storage.MainStorage.GetFileNames(Global.PicturesFolder).Count ();
                     {
                         progressBar1.Value = 0;
                         BackgroundWorker backupWorker = new BackgroundWorker();
@@ -133,23 +133,22 @@ namespace UnderGradFlash
             int progress = 0;
             try
             {
-                const string BCK = "Backup";
                 // The parent folder is created before the snapshot folder so that a first backup,
                 // with no backup folder yet, still succeeds.
-                Storage.BackupStorage.CreateDirectory(BCK);
+                Storage.BackupStorage.CreateDirectory(Global.BackupFolder);
                 // The snapshot folder is named by the current tick count; Restore and Delete
                 // rebuild the same name from a DateTime's Ticks, so the caller must pass a
                 // DateTime carrying exactly these ticks.
-                string dataPath = Path.Combine(BCK, DateTime.Now.Ticks.ToString());
+                string dataPath = Path.Combine(Global.BackupFolder, DateTime.Now.Ticks.ToString());
                 Storage.BackupStorage.CreateDirectory(dataPath);
-                string studRoot = Path.Combine(dataPath, Global.RecordsFolder);
-                Storage.BackupStorage.CreateDirectory(studRoot);
-                Storage.BackupStorage.CopyFrom(Storage.MainStorage, Global.BuildInfoFileName, Path.Combine(dataPath,Global.BuildInfoFileName));
-                foreach (string f in Storage.MainStorage.GetFileNames(Global.StudentsData))
+                string picturesPath = Path.Combine(dataPath, Global.PicturesFolder);
+                Storage.BackupStorage.CreateDirectory(picturesPath);
+                Storage.BackupStorage.CopyFrom(Storage.MainStorage, Global.DataFileName, Path.Combine(dataPath,Global.DataFileName));
+                foreach (string f in Storage.MainStorage.GetFileNames(Global.PicturesFolder))
                 {
                     // The progress counter increments after each copy, so a copy that throws
                     // leaves the bar short of its maximum.
-                    Storage.BackupStorage.CopyFrom(Storage.MainStorage, Path.Combine(Global.StudentsData, f), Path.Combine(studRoot, f));
+                    Storage.BackupStorage.CopyFrom(Storage.MainStorage, Path.Combine(Global.PicturesFolder, f), Path.Combine(picturesPath, f));
                     (sender as BackgroundWorker).ReportProgress(++progress);
                 }
             }
@@ -173,7 +172,7 @@ namespace UnderGradFlash
                 if (point.HasValue)
                 {
                     string restore = Path.Combine(Global.BackupFolder, point.Value.Ticks.ToString());
-                    string data = Path.Combine(restore, Global.RecordsFolder);
+                    string data = Path.Combine(restore, Global.PicturesFolder);
                     long size = GetSize(Storage.BackupStorage, restore);
                     // Unlike backup, this requests total space for the main store, since the
                     // restored files replace the existing ones.
@@ -223,22 +222,22 @@ namespace UnderGradFlash
             {
                 DateTime? p = (DateTime?)e.Argument;
                 string restore = Path.Combine(Global.BackupFolder, p.Value.Ticks.ToString());
-                string data = Path.Combine(restore, Global.RecordsFolder);
-                // The current build-info file and records folder are removed before copying, so a
+                string data = Path.Combine(restore, Global.PicturesFolder);
+                // The current data file and pictures folder are removed before copying, so a
                 // failure part-way leaves the main store holding only some of the snapshot's
                 // files.
-                Storage.MainStorage.DeleteFile(Global.BuildInfoFileName);
-                Storage.MainStorage.DeleteDirectory(Global.RecordsFolder);
-                // The records folder is recreated empty so that every snapshot file lands in a
+                Storage.MainStorage.DeleteFile(Global.DataFileName);
+                Storage.MainStorage.DeleteDirectory(Global.PicturesFolder);
+                // The pictures folder is recreated empty so that every snapshot file lands in a
                 // fresh folder and no record outside the snapshot survives.
-                Storage.MainStorage.CreateDirectory(Global.RecordsFolder);
+                Storage.MainStorage.CreateDirectory(Global.PicturesFolder);
                 foreach (string f in Storage.BackupStorage.GetFileNames(data))
                 {
-                    Storage.MainStorage.CopyFrom(Storage.BackupStorage, Path.Combine(data, f), Path.Combine(Global.StudentsData, f));
+                    Storage.MainStorage.CopyFrom(Storage.BackupStorage, Path.Combine(data, f), Path.Combine(Global.PicturesFolder, f));
                     (sender as BackgroundWorker).ReportProgress (++progress);
                 }
-                // The build-info file is copied last, after all record files.
-                Storage.MainStorage.CopyFrom(Storage.BackupStorage, Path.Combine(restore, Global.BuildInfoFileName), Global.BuildInfoFileName);
+                // The data file is copied last, after all picture files.
+                Storage.MainStorage.CopyFrom(Storage.BackupStorage, Path.Combine(restore, Global.DataFileName), Global.DataFileName);
             }
             catch (Exception ex)
             {
@@ -259,7 +258,7 @@ namespace UnderGradFlash
                 {
                     // Delete asks for no space, since it only removes files from the backup store.
                     string restore = Path.Combine(Global.BackupFolder, point.Value.Ticks.ToString());
-                    string data = Path.Combine(restore, Global.RecordsFolder);
+                    string data = Path.Combine(restore, Global.PicturesFolder);
                     Title = "正在刪除…";
                     progressBar1.Minimum = 0;
                     progressBar1.Maximum =Storage.BackupStorage.GetFileNames(data).Count ();
@@ -301,7 +300,7 @@ namespace UnderGradFlash
             {
                 DateTime? p = (DateTime?)e.Argument;
                 string restore = Path.Combine(Global.BackupFolder, p.Value.Ticks.ToString());
-                string data = Path.Combine(restore, Global.RecordsFolder);
+                string data = Path.Combine(restore, Global.PicturesFolder);
                 foreach (string di in Storage.BackupStorage.GetFileNames(data))
                 {
                     // The files are deleted one by one, with a progress step for each, before the
@@ -310,7 +309,7 @@ namespace UnderGradFlash
                     (sender as BackgroundWorker).ReportProgress(++progress);
                 }
                 // This removes the snapshot folder, which by now holds only the emptied records
-                // folder and the build-info file.
+                // folder and the data file.
                 Storage.BackupStorage.DeleteDirectory(restore);
             }
             catch (Exception ex)
@@ -334,7 +333,7 @@ namespace UnderGradFlash
                 {
                     Title = "正在回復…";
                     progressBar1.Minimum = 0;
-                    progressBar1.Maximum =main.GetFileNames(Global.StudentsData).Count ();
+                    progressBar1.Maximum =main.GetFileNames(Global.PicturesFolder).Count ();
                     progressBar1.Value = 0;
                     BackgroundWorker bw = new BackgroundWorker();
                     bw.WorkerReportsProgress = true;
@@ -375,22 +374,22 @@ namespace UnderGradFlash
             {
                 StorageSystem main = StorageSystemLocal.Instance;
                 StorageSystem isolated = StorageSystemIsolated.Instance;
-                // The isolated copy of the build-info file and records folder is cleared first so
+                // The isolated copy of the data file and pictures folder is cleared first so
                 // that the import fully replaces it.
-                isolated.DeleteFile(Global.BuildInfoFileName);
-                isolated.DeleteDirectory(Global.RecordsFolder);
-                // When the local store has no data folder, only the build-info file is copied and
+                isolated.DeleteFile(Global.DataFileName);
+                isolated.DeleteDirectory(Global.PicturesFolder);
+                // When the local store has no pictures folder, only the data file is copied and
                 // the bar stays at zero.
-                if (main.DirectoryExists(Global.StudentsData))
+                if (main.DirectoryExists(Global.PicturesFolder))
                 {
-                    isolated.CreateDirectory(Global.StudentsData);
-                    foreach (string di in main.GetFileNames(Global.StudentsData))
+                    isolated.CreateDirectory(Global.PicturesFolder);
+                    foreach (string di in main.GetFileNames(Global.PicturesFolder))
                     {
-                        isolated.CopyFrom(main, Path.Combine(Global.StudentsData, di), Path.Combine(Global.RecordsFolder, di));
+                        isolated.CopyFrom(main, Path.Combine(Global.PicturesFolder, di), Path.Combine(Global.PicturesFolder, di));
                         (sender as BackgroundWorker).ReportProgress(++progress);
                     }
                 }
-                isolated.CopyFrom(main, Global.BuildInfoFileName, Global.BuildInfoFileName);
+                isolated.CopyFrom(main, Global.DataFileName, Global.DataFileName);
             }
             catch (Exception ex)
             {
@@ -412,7 +411,7 @@ namespace UnderGradFlash
                 {
                     Title = "正在轉移…";
                     progressBar1.Minimum = 0;
-                    progressBar1.Maximum =StorageSystemIsolated.Instance.GetFileNames(Global.StudentsData).Count ();
+                    progressBar1.Maximum =StorageSystemIsolated.Instance.GetFileNames(Global.PicturesFolder).Count ();
                     progressBar1.Value = 0;
                     BackgroundWorker bw = new BackgroundWorker();
                     bw.WorkerReportsProgress = true;
@@ -452,18 +451,18 @@ namespace UnderGradFlash
                 // local target, so the copy body matches the import worker line for line.
                 StorageSystem main = StorageSystemIsolated.Instance;
                 StorageSystem isolated = StorageSystemLocal.Instance;
-                isolated.DeleteFile(Global.BuildInfoFileName);
-                isolated.DeleteDirectory(Global.RecordsFolder);
-                if (main.DirectoryExists(Global.StudentsData))
+                isolated.DeleteFile(Global.DataFileName);
+                isolated.DeleteDirectory(Global.PicturesFolder);
+                if (main.DirectoryExists(Global.PicturesFolder))
                 {
-                    isolated.CreateDirectory(Global.StudentsData);
-                    foreach (string di in main.GetFileNames(Global.StudentsData))
+                    isolated.CreateDirectory(Global.PicturesFolder);
+                    foreach (string di in main.GetFileNames(Global.PicturesFolder))
                     {
-                        isolated.CopyFrom(main, Path.Combine(Global.StudentsData, di), Path.Combine(Global.RecordsFolder, di));
+                        isolated.CopyFrom(main, Path.Combine(Global.PicturesFolder, di), Path.Combine(Global.PicturesFolder, di));
                         (sender as BackgroundWorker).ReportProgress(++progress);
                     }
                 }
-                isolated.CopyFrom(main, Global.BuildInfoFileName, Global.BuildInfoFileName);
+                isolated.CopyFrom(main, Global.DataFileName, Global.DataFileName);
             }
             catch (Exception ex)
             {

@@ -8,17 +8,12 @@ namespace UnderGradFlash
         /// <summary>
         /// The data file at the storage root: every card group, set and card.
         /// </summary>
-        public const string BuildInfoFileName = "UnderGradFlash.xml";
+        public const string DataFileName = "UnderGradFlash.xml";
 
         /// <summary>
         /// The folder of stored pictures and media.
         /// </summary>
-        public const string RecordsFolder = "UnderGradFlash/Pictures";
-
-        /// <summary>
-        /// The same folder as RecordsFolder, under the name the backup reads it by.
-        /// </summary>
-        public const string StudentsData = RecordsFolder;
+        public const string PicturesFolder = "UnderGradFlash/Pictures";
 
         /// <summary>
         /// The folder of restore points, one folder per point named by its ticks.

@@ -19,7 +19,7 @@ namespace UnderGradFlash
             Url = url;
             FileName = fileName;
             Content = image;
-            var path = fileName == null ? null : Path.Combine(Global.RecordsFolder, fileName);
+            var path = fileName == null ? null : Path.Combine(Global.PicturesFolder, fileName);
             if (path != null && Storage.MainStorage.FileExists(path))
             {
                 var bitmap = new BitmapImage();

@@ -249,8 +249,8 @@ namespace UnderGradFlash {
 			else {
 				using(Stream input=e.Result) {
 					string fileName=System.Guid.NewGuid().ToString();
-					string filePath=Path.Combine("UnderGradFlash/Pictures",fileName);
-					storageSystem.CreateDirectory("UnderGradFlash/Pictures");
+					string filePath=Path.Combine(Global.PicturesFolder,fileName);
+					storageSystem.CreateDirectory(Global.PicturesFolder);
 					try {
 						// The full stream length is requested as free space before anything is
 						// written. Nothing is written if the request is refused.
@@ -261,7 +261,7 @@ namespace UnderGradFlash {
 								StorageSystem.CopyStreams(input,output);
 							}
 							// Path now holds only the generated file name under
-							// UnderGradFlash/Pictures. The unloader rebuilds the full path from
+							// Global.PicturesFolder. The unloader rebuilds the full path from
 							// this name, and Storage.Save persists the change.
 							currentAsset.SetAttributeValue("Path",fileName);
 							Storage.Save();
@@ -366,7 +366,7 @@ namespace UnderGradFlash {
 					XAttribute pathAttribute=asset.Attribute("Path");
 					if(pathAttribute!=null) {
 						string fileName=pathAttribute.Value;
-						string filePath=Path.Combine("UnderGradFlash/Pictures",fileName);
+						string filePath=Path.Combine(Global.PicturesFolder,fileName);
 						// The record is changed and saved before the file is deleted. If the
 						// delete then throws, the saved data no longer refers to that file.
 						pathAttribute.Remove();

@@ -38,7 +38,7 @@ namespace UnderGradFlash
                 Source = Url;
                 return;
             }
-            var path = Path.Combine(Global.RecordsFolder, FileName);
+            var path = Path.Combine(Global.PicturesFolder, FileName);
             if (Storage.MainStorage.FileExists(path))
             {
                 using (var stream = Storage.MainStorage.OpenFileForReading(path))

@@ -11,8 +11,8 @@ using System.Xml.Linq;
 namespace UnderGradFlash
 {
     /// <summary>
-    /// The stored data: one XML document (Global.BuildInfoFileName) of card groups, their sets and
-    /// cards, and the folder of stored pictures and media (Global.RecordsFolder).
+    /// The stored data: one XML document (Global.DataFileName) of card groups, their sets and
+    /// cards, and the folder of stored pictures and media (Global.PicturesFolder).
     /// </summary>
     public static class Storage
     {
@@ -55,9 +55,9 @@ namespace UnderGradFlash
         public static List<CardGroup> Load()
         {
             document = null;
-            if (MainStorage.FileExists(Global.BuildInfoFileName))
+            if (MainStorage.FileExists(Global.DataFileName))
             {
-                using (var stream = MainStorage.OpenFileForReading(Global.BuildInfoFileName))
+                using (var stream = MainStorage.OpenFileForReading(Global.DataFileName))
                     document = XDocument.Load(stream);
             }
             if (document == null)
@@ -71,7 +71,7 @@ namespace UnderGradFlash
         public static void Save()
         {
             var root = Root;
-            using (var stream = MainStorage.OpenFileForWriting(Global.BuildInfoFileName))
+            using (var stream = MainStorage.OpenFileForWriting(Global.DataFileName))
                 root.Document.Save(stream);
             IsDirty = false;
         }
@@ -142,8 +142,8 @@ namespace UnderGradFlash
             {
                 if (!MainStorage.RequestFreeSpace(stream.Length))
                     return false;
-                MainStorage.CreateDirectory(Global.RecordsFolder);
-                using (var output = MainStorage.OpenFileForWriting(Path.Combine(Global.RecordsFolder, fileName)))
+                MainStorage.CreateDirectory(Global.PicturesFolder);
+                using (var output = MainStorage.OpenFileForWriting(Path.Combine(Global.PicturesFolder, fileName)))
                     StorageSystem.CopyStreams(stream, output);
                 return true;
             }

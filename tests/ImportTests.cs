@@ -34,7 +34,7 @@ namespace UnderGradFlash.Tests
 
         string StoredData()
         {
-            using (var reader = new StreamReader(Storage.MainStorage.OpenFileForReading(Global.BuildInfoFileName)))
+            using (var reader = new StreamReader(Storage.MainStorage.OpenFileForReading(Global.DataFileName)))
                 return reader.ReadToEnd();
         }
 

@@ -8,7 +8,7 @@ namespace UnderGradFlash.Tests
     {
         void Store(string xml)
         {
-            using (var writer = new StreamWriter(Storage.MainStorage.OpenFileForWriting(Global.BuildInfoFileName)))
+            using (var writer = new StreamWriter(Storage.MainStorage.OpenFileForWriting(Global.DataFileName)))
                 writer.Write(xml);
         }
 

@@ -72,9 +72,9 @@ namespace UnderGradFlash.Tests
         string[] StoredPictures()
         {
             var storage = Storage.MainStorage;
-            return storage.GetFileNames(Global.RecordsFolder).Select(f =>
+            return storage.GetFileNames(Global.PicturesFolder).Select(f =>
             {
-                using (var reader = new StreamReader(storage.OpenFileForReading(Path.Combine(Global.RecordsFolder, f))))
+                using (var reader = new StreamReader(storage.OpenFileForReading(Path.Combine(Global.PicturesFolder, f))))
                     return reader.ReadToEnd();
             }).OrderBy(t => t).ToArray();
         }

@@ -16,7 +16,7 @@ namespace UnderGradFlash.Tests
         [Fact]
         public void SelectedSetPrintsFourCardsAPageFrontBesideBack()
         {
-            using (var writer = new StreamWriter(Storage.MainStorage.OpenFileForWriting(Global.BuildInfoFileName)))
+            using (var writer = new StreamWriter(Storage.MainStorage.OpenFileForWriting(Global.DataFileName)))
                 writer.Write("<UnderGradFlash><CardGroup Name='G'><CardSet Name='S'>" + string.Concat(Enumerable.Range(1, 6).Select(Card)) + "</CardSet></CardGroup></UnderGradFlash>");
             Start();
             Run("click btnPrint");

@@ -60,7 +60,7 @@ namespace UnderGradFlash.Tests
         [Fact]
         public void RestoreBringsBackThePicturesOfThePoint()
         {
-            var picture = Path.Combine(Global.RecordsFolder, "picture");
+            var picture = Path.Combine(Global.PicturesFolder, "picture");
             Storage.ImportFile(new MemoryStream(new byte[] { 1, 2, 3 }), "picture");
             Run("click BtnBackup");
             Storage.MainStorage.DeleteFile(picture);
@@ -81,7 +81,7 @@ namespace UnderGradFlash.Tests
             Run("click BtnShowSettings", "click Format cards", "select CBoxFonts Courier New", "select CBoxSizes 24", "click OKButton");
             Start();
             XDocument data;
-            using (var stream = Storage.MainStorage.OpenFileForReading(Global.BuildInfoFileName))
+            using (var stream = Storage.MainStorage.OpenFileForReading(Global.DataFileName))
                 data = XDocument.Load(stream);
             var runs = data.Descendants("R").ToList();
             Assert.Equal(4, runs.Count);
