@@ -327,13 +327,13 @@ namespace UnderGradFlash
                 // The size is measured on the local store, the source of the import, and checked
                 // against total space in the isolated store that receives it.
                 long size = GetSize(StorageSystemLocal.Instance, "");
-                StorageSystem main = StorageSystemLocal.Instance;
-                StorageSystem isolated = StorageSystemIsolated.Instance;
-                if (isolated.RequestTotalSpace(size))
+                StorageSystem source = StorageSystemLocal.Instance;
+                StorageSystem target = StorageSystemIsolated.Instance;
+                if (target.RequestTotalSpace(size))
                 {
                     Title = "正在回復…";
                     progressBar1.Minimum = 0;
-                    progressBar1.Maximum =main.GetFileNames(Global.PicturesFolder).Count ();
+                    progressBar1.Maximum =source.GetFileNames(Global.PicturesFolder).Count ();
                     progressBar1.Value = 0;
                     BackgroundWorker bw = new BackgroundWorker();
                     bw.WorkerReportsProgress = true;
@@ -372,24 +372,24 @@ namespace UnderGradFlash
             int progress = 0;
             try
             {
-                StorageSystem main = StorageSystemLocal.Instance;
-                StorageSystem isolated = StorageSystemIsolated.Instance;
+                StorageSystem source = StorageSystemLocal.Instance;
+                StorageSystem target = StorageSystemIsolated.Instance;
                 // The isolated copy of the data file and pictures folder is cleared first so
                 // that the import fully replaces it.
-                isolated.DeleteFile(Global.DataFileName);
-                isolated.DeleteDirectory(Global.PicturesFolder);
+                target.DeleteFile(Global.DataFileName);
+                target.DeleteDirectory(Global.PicturesFolder);
                 // When the local store has no pictures folder, only the data file is copied and
                 // the bar stays at zero.
-                if (main.DirectoryExists(Global.PicturesFolder))
+                if (source.DirectoryExists(Global.PicturesFolder))
                 {
-                    isolated.CreateDirectory(Global.PicturesFolder);
-                    foreach (string di in main.GetFileNames(Global.PicturesFolder))
+                    target.CreateDirectory(Global.PicturesFolder);
+                    foreach (string di in source.GetFileNames(Global.PicturesFolder))
                     {
-                        isolated.CopyFrom(main, Path.Combine(Global.PicturesFolder, di), Path.Combine(Global.PicturesFolder, di));
+                        target.CopyFrom(source, Path.Combine(Global.PicturesFolder, di), Path.Combine(Global.PicturesFolder, di));
                         (sender as BackgroundWorker).ReportProgress(++progress);
                     }
                 }
-                isolated.CopyFrom(main, Global.DataFileName, Global.DataFileName);
+                target.CopyFrom(source, Global.DataFileName, Global.DataFileName);
             }
             catch (Exception ex)
             {
@@ -406,8 +406,8 @@ namespace UnderGradFlash
                 // Export is the mirror of import: measured on the isolated store and checked
                 // against total space in the local store.
                 long size = GetSize(StorageSystemIsolated.Instance, "");
-                StorageSystem main = StorageSystemLocal.Instance;
-                if (main.RequestTotalSpace(size))
+                StorageSystem target = StorageSystemLocal.Instance;
+                if (target.RequestTotalSpace(size))
                 {
                     Title = "正在轉移…";
                     progressBar1.Minimum = 0;
@@ -447,22 +447,22 @@ namespace UnderGradFlash
             int progress = 0;
             try
             {
-                // The names are swapped here: main is the isolated source and isolated is the
-                // local target, so the copy body matches the import worker line for line.
-                StorageSystem main = StorageSystemIsolated.Instance;
-                StorageSystem isolated = StorageSystemLocal.Instance;
-                isolated.DeleteFile(Global.DataFileName);
-                isolated.DeleteDirectory(Global.PicturesFolder);
-                if (main.DirectoryExists(Global.PicturesFolder))
+                // The source is the isolated store and the target the local one, so the copy body
+                // matches the import worker line for line.
+                StorageSystem source = StorageSystemIsolated.Instance;
+                StorageSystem target = StorageSystemLocal.Instance;
+                target.DeleteFile(Global.DataFileName);
+                target.DeleteDirectory(Global.PicturesFolder);
+                if (source.DirectoryExists(Global.PicturesFolder))
                 {
-                    isolated.CreateDirectory(Global.PicturesFolder);
-                    foreach (string di in main.GetFileNames(Global.PicturesFolder))
+                    target.CreateDirectory(Global.PicturesFolder);
+                    foreach (string di in source.GetFileNames(Global.PicturesFolder))
                     {
-                        isolated.CopyFrom(main, Path.Combine(Global.PicturesFolder, di), Path.Combine(Global.PicturesFolder, di));
+                        target.CopyFrom(source, Path.Combine(Global.PicturesFolder, di), Path.Combine(Global.PicturesFolder, di));
                         (sender as BackgroundWorker).ReportProgress(++progress);
                     }
                 }
-                isolated.CopyFrom(main, Global.DataFileName, Global.DataFileName);
+                target.CopyFrom(source, Global.DataFileName, Global.DataFileName);
             }
             catch (Exception ex)
             {
