@@ -75,7 +75,7 @@ namespace UnderGradFlash
 
 		#region Event handlers
 
-		private void SettingsWindow_OBack_SelectedBrushChanged( object sender, SelectedBrushEventArgs e )
+		private void BackBkgndBrushStart_SelectedBrushChanged( object sender, SelectedBrushEventArgs e )
 		{
 			//-----------------------------------------------------------------
 			LinearGradientBrush lb = Settings.Instance.CardBackBackground as LinearGradientBrush;
@@ -84,21 +84,21 @@ namespace UnderGradFlash
 			lb.GradientStops[0].Color = (e.SelectedBrush as SolidColorBrush).Color;
 		}
 
-		private void SettingsWindow_OBack_SelectedBrushChanged_1( object sender, SelectedBrushEventArgs e )
+		private void BackBkgndBrushStop_SelectedBrushChanged( object sender, SelectedBrushEventArgs e )
 		{
 			//-----------------------------------------------------------------
 			LinearGradientBrush lb = Settings.Instance.CardBackBackground as LinearGradientBrush;
 			lb.GradientStops[1].Color = (e.SelectedBrush as SolidColorBrush).Color;
 		}
 
-		private void SettingsWindow_OFront_SelectedBrushChanged( object sender, SelectedBrushEventArgs e )
+		private void FrontBkgndBrushStart_SelectedBrushChanged( object sender, SelectedBrushEventArgs e )
 		{
 			//-----------------------------------------------------------------
 			LinearGradientBrush lb = Settings.Instance.CardFrontBackground as LinearGradientBrush;
 			lb.GradientStops[0].Color = (e.SelectedBrush as SolidColorBrush).Color;
 		}
 
-		private void SettingsWindow_OFront_SelectedBrushChanged_1( object sender, SelectedBrushEventArgs e )
+		private void FrontBkgndBrushStop_SelectedBrushChanged( object sender, SelectedBrushEventArgs e )
 		{
 			//-----------------------------------------------------------------
 			LinearGradientBrush lb = Settings.Instance.CardFrontBackground as LinearGradientBrush;
@@ -184,20 +184,20 @@ namespace UnderGradFlash
 		} // btnDelete_Click()
 
 		/// <summary>
-		/// Type 1 does nothing more, type 2 reloads the storage browser after a restore, and type 3
-		/// refreshes this list after a delete; other values are ignored.
+		/// A finished backup does nothing more, a restore reloads the storage browser, and a delete
+		/// refreshes this list; other types are ignored.
 		/// </summary>
 		void BR_Done( object sender, EventArgs e )
 		{
 			//-----------------------------------------------------------------
 			BackupRestoreArgs BRE = (BackupRestoreArgs)e;
 			switch (BRE.Type) {
-				case 1:
+				case (int)RestoreStatus.BackupDone:
 					return;
-				case 2:
+				case (int)RestoreStatus.RestoreDone:
 					App.Instance.MainContent.StorageBrowser.Load();
 					break;
-				case 3:
+				case (int)RestoreStatus.Delete:
 					LoadRestorePoints();
 					break;
 			}
