@@ -17,7 +17,7 @@ namespace UnderGradFlash
     {
         /// <summary>
         /// Sent on each handle move with the step since the last move and the edge flags described
-        /// in MouseMove.
+        /// in controlPoint_MouseMove.
         /// </summary>
         public delegate void OnControlPointDragged(object sender, double offsetX, double offsetY, int draggingBits);
 
@@ -64,7 +64,7 @@ namespace UnderGradFlash
             }
         }
 
-        private void MouseMove(object sender, MouseEventArgs e)
+        private void controlPoint_MouseMove(object sender, MouseEventArgs e)
         {
             if (lastMousePosition != null)
             {
@@ -105,27 +105,27 @@ namespace UnderGradFlash
                     }
                 }
 
-                // Edge flags: 1 top, 2 left, 4 right, 8 bottom. A top-left corner reports 3, a
-                // bottom-right corner 12, a right-middle handle 4.
+                // Edge flags (DragDirection): a top-left corner reports Top | Left, a bottom-right
+                // corner Bottom | Right, a right-middle handle Right.
                 int draggingBits = 0;
                 if (rectangle.VerticalAlignment == VerticalAlignment.Top)
                 {
-                    draggingBits |= 1;
+                    draggingBits |= (int)DragDirection.Top;
                 }
 
                 if (rectangle.VerticalAlignment == VerticalAlignment.Bottom)
                 {
-                    draggingBits |= 8;
+                    draggingBits |= (int)DragDirection.Bottom;
                 }
 
                 if (rectangle.HorizontalAlignment == HorizontalAlignment.Right)
                 {
-                    draggingBits |= 4;
+                    draggingBits |= (int)DragDirection.Right;
                 }
 
                 if (rectangle.HorizontalAlignment == HorizontalAlignment.Left)
                 {
-                    draggingBits |= 2;
+                    draggingBits |= (int)DragDirection.Left;
                 }
 
                 if (ControlPointDragged != null)
@@ -138,13 +138,13 @@ namespace UnderGradFlash
             }
         }
 
-        private void MouseLeftButtonUp(object sender, MouseButtonEventArgs e)
+        private void controlPoint_MouseLeftButtonUp(object sender, MouseButtonEventArgs e)
         {
             lastMousePosition = null;
             (sender as Rectangle).ReleaseMouseCapture();
         }
 
-        private void MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
+        private void controlPoint_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
             // Positions are taken relative to the root visual (null), so both handle and whole-box
             // drags use one coordinate space.
@@ -168,11 +168,10 @@ namespace UnderGradFlash
             rectangle.Height = thumbSize;
             rectangle.HorizontalAlignment = ha;
             rectangle.VerticalAlignment = va;
-            Rectangle controlPoint = rectangle;
-            Children.Add(controlPoint);
-            controlPoint.MouseMove += MouseMove;
-            controlPoint.MouseLeftButtonUp += MouseLeftButtonUp;
-            controlPoint.MouseLeftButtonDown += MouseLeftButtonDown;
+            Children.Add(rectangle);
+            rectangle.MouseMove += controlPoint_MouseMove;
+            rectangle.MouseLeftButtonUp += controlPoint_MouseLeftButtonUp;
+            rectangle.MouseLeftButtonDown += controlPoint_MouseLeftButtonDown;
         }
         /// <summary>
         /// Opposite corners share a diagonal cursor: top-left and bottom-right use SizeNWSE,

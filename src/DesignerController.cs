@@ -19,22 +19,22 @@ namespace UnderGradFlash
         private Point? lastCenterPositionOnTarget;
 
         public static readonly DependencyProperty SelectedElementProperty =
-            DependencyProperty.Register("SelectedElement", typeof(FrameworkElement), typeof(DesignerController), new PropertyMetadata(null, (DependencyObject b, DependencyPropertyChangedEventArgs c) =>
+            DependencyProperty.Register("SelectedElement", typeof(FrameworkElement), typeof(DesignerController), new PropertyMetadata(null, (DependencyObject d, DependencyPropertyChangedEventArgs e) =>
             {
-                DesignerController controller = b as DesignerController;
+                DesignerController controller = d as DesignerController;
                 // Collapsing then restoring the old selection's visibility forces it to re-render
                 // once it is no longer selected.
-                if(c.OldValue!=null)
+                if(e.OldValue!=null)
                 {
-                    FrameworkElement el = c.OldValue as FrameworkElement;
+                    FrameworkElement el = e.OldValue as FrameworkElement;
                     el.Visibility = Visibility.Collapsed;
                     el.Visibility = Visibility.Visible;
                 }
                 // The size handler is moved from the old element to the new one, so only the
                 // current selection updates the frame when it resizes.
-                if (c.OldValue != null)
+                if (e.OldValue != null)
                 {
-                    FrameworkElement oldSelect = c.OldValue as FrameworkElement;
+                    FrameworkElement oldSelect = e.OldValue as FrameworkElement;
                     oldSelect.SizeChanged -= controller.selectedSizeChanged;
                 }
                 if (controller.SelectedElement != null)
@@ -46,7 +46,7 @@ namespace UnderGradFlash
                 controller.UpdateSelectedElement();
                 if (controller.SelectedElementChanged!=null)
                 {
-                    controller.SelectedElementChanged(c.NewValue as FrameworkElement);
+                    controller.SelectedElementChanged(e.NewValue as FrameworkElement);
                 }
             }));
          
@@ -76,8 +76,7 @@ namespace UnderGradFlash
             // Image assets are wired the same way as other items but also get a hand cursor.
             if (elem is ImageAsset)
             {
-                ImageAsset imageAsset = (elem as ImageAsset);
-                imageAsset.Cursor = Cursors.Hand;
+                elem.Cursor = Cursors.Hand;
                 elem.MouseLeftButtonDown += el_MouseLeftButtonDown;
                 elem.MouseLeftButtonUp += el_MouseLeftButtonUp;
                 elem.MouseMove += el_MouseMove;
@@ -89,11 +88,11 @@ namespace UnderGradFlash
             {
                 elem.GotFocus += (object s, RoutedEventArgs args) =>
                 {
-                    log(s as FrameworkElement, elem.Name);
+                    SelectElement(s as FrameworkElement, elem.Name);
                 };
                 elem.LostFocus += (object s, RoutedEventArgs args) =>
                 {
-                    out1(string.Empty);
+                    ShowInfo(string.Empty);
                 };
                 return;
             }
@@ -157,21 +156,21 @@ namespace UnderGradFlash
         /// The frame has already been resized in view pixels; that size is scaled back to board
         /// units and written to the element.
         /// </summary>
-        private void boundingBox_ControlPointDragged(object sender, double x, double y, int meta)
+        private void boundingBox_ControlPointDragged(object sender, double x, double y, int draggingBits)
         {
             Border b = VisualTreeHelper.GetChild(vb, 0) as Border;
             ScaleTransform s = b.RenderTransform as ScaleTransform;
             Point v = s.Inverse.Transform(new Point(boundingBox.Width, boundingBox.Height));
             SelectedElement.Width = v.X;
             SelectedElement.Height = v.Y;
-            // Bit 2 of meta marks a drag on the left edge, which also shifts Left by the unscaled
-            // x offset. Bit 1 marks the top edge and does the same for Top.
-            if ((meta & 2) == 2)
+            // A drag on the left edge also shifts Left by the unscaled x offset, and one on the top
+            // edge does the same for Top.
+            if ((draggingBits & (int)DragDirection.Left) == (int)DragDirection.Left)
             {
                 Point p = s.Inverse.Transform(new Point(x, 0));
                 Canvas.SetLeft(SelectedElement, Canvas.GetLeft(SelectedElement) - p.X);
             }
-            if ((meta & 1)==1)
+            if ((draggingBits & (int)DragDirection.Top) == (int)DragDirection.Top)
             {
                 Point p = s.Inverse.Transform(new Point(0, y));
                 Canvas.SetTop(SelectedElement, Canvas.GetTop(SelectedElement) - p.Y);
@@ -194,13 +193,13 @@ namespace UnderGradFlash
             Canvas.SetTop(boundingBox, deltay + Canvas.GetTop(boundingBox));
             OnContentChanged();
         }
-        private void out1(string info)
+        private void ShowInfo(string info)
         {
         }
-        private void log(FrameworkElement element, string info)
+        private void SelectElement(FrameworkElement element, string info)
         {
             SelectedElement = element;
-            out1(info);
+            ShowInfo(info);
         }
 
 
