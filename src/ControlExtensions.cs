@@ -11,8 +11,7 @@ namespace UnderGradFlash
     /// </summary>
     public static class ControlExtensions
     {
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        public static ItemsControl FindItemsConrolParent(this FrameworkElement target)
+        public static ItemsControl FindItemsControlParent(this FrameworkElement target)
         {
             // Tried in order: logical parent, the ItemsControl owning this item container, then a
             // full visual-tree walk; the first non-null wins.
@@ -25,7 +24,6 @@ namespace UnderGradFlash
             return FindVisualParent<ItemsControl>(target);
         }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public static T FindVisualParent<T>(FrameworkElement target) where T : FrameworkElement
         {
             if (target == null)
@@ -40,8 +38,7 @@ namespace UnderGradFlash
             else return FindVisualParent<T>(parent as FrameworkElement);
         }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        public static T GetTemplateChild<T>(this Control target, string templtePartName) where T : FrameworkElement
+        public static T GetTemplateChild<T>(this Control target, string templatePartName) where T : FrameworkElement
         {
             if (target == null)
                 throw new ArgumentNullException("target", "Target can not be null!");
@@ -52,7 +49,7 @@ namespace UnderGradFlash
             if (count == 0) return null;
             // Name lookup runs from the template root, the first visual child, so only parts in
             // that root's namescope are found.
-            return ((VisualTreeHelper.GetChild(target, 0)) as FrameworkElement).FindName(templtePartName) as T;
+            return ((VisualTreeHelper.GetChild(target, 0)) as FrameworkElement).FindName(templatePartName) as T;
         }
     }
 }

@@ -48,7 +48,7 @@ namespace UnderGradFlash
             DesignerBack.ThumbnailChanged += BackThumbnailUpdated;
             StorageBrowser.SelectedCardSetChanged += SelectedCardSetChanged;
             ToolBar.BtnShowHideStoragePane.Checked += ExpandStorageBrowser;
-            ToolBar.BtnShowHideStoragePane.Unchecked += ColapseStorageBrowser;
+            ToolBar.BtnShowHideStoragePane.Unchecked += CollapseStorageBrowser;
 
             var list = ThumbnailList.ListBoxCardThumbnails;
             list.ItemTemplate = Resources["cardThumbnailTemplate"] as DataTemplate;
@@ -74,7 +74,7 @@ namespace UnderGradFlash
             get { return designer; }
         }
 
-        void ColapseStorageBrowser(object s, RoutedEventArgs e)
+        void CollapseStorageBrowser(object s, RoutedEventArgs e)
         {
             ToggleStorageExpander(true);
         }
@@ -122,8 +122,7 @@ namespace UnderGradFlash
             }
             else
             {
-                var t = new TrialMode();
-                t.Show();
+                new TrialMode().Show();
             }
         }
 
@@ -207,7 +206,7 @@ namespace UnderGradFlash
             while (moved)
             {
                 moved = false;
-                for (var i = 0; i < items.Count() - 1; ++i)
+                for (var i = 0; i < items.Length - 1; ++i)
                 {
                     if (items[i].Index > items[i + 1].Index)
                     {
@@ -407,8 +406,7 @@ namespace UnderGradFlash
         /// </summary>
         void DesignerDragOver(CardFaceDesigner designer, DragEventArgs e)
         {
-            var d = e.Data;
-            var files = d.GetData(DataFormats.FileDrop) as FileInfo[];
+            var files = e.Data.GetData(DataFormats.FileDrop) as FileInfo[];
 
             foreach (var f in files)
             {
@@ -734,14 +732,14 @@ namespace UnderGradFlash
                 OnFontSizeChange((double)cmbFontSizes.SelectedValue);
         }
 
-        void CBoxFontColors_SelectionChanged(object b, SelectionChangedEventArgs c)
+        void CBoxFontColors_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             if (designer != null)
             {
                 var rtb = designer.SelectedElement as RichTextBox;
                 if (rtb != null)
                 {
-                    rtb.Selection.ApplyPropertyValue(Inline.ForegroundProperty, c.AddedItems[0] as Brush);
+                    rtb.Selection.ApplyPropertyValue(Inline.ForegroundProperty, e.AddedItems[0] as Brush);
                     rtb.Focus();
                 }
             }
@@ -828,9 +826,9 @@ namespace UnderGradFlash
             DesignerGotFocus(DesignerFront);
         }
 
-        void importXmlButton_Click(object b, RoutedEventArgs c)
+        void importXmlButton_Click(object sender, RoutedEventArgs e)
         {
-            var f = BrowseForFile(Settings.FileAssociation.GenericFilterExtensions + "|" + Settings.FileAssociation.XmlExtension);
+            BrowseForFile(Settings.FileAssociation.GenericFilterExtensions + "|" + Settings.FileAssociation.XmlExtension);
         }
 
         /// <summary>
@@ -888,60 +886,60 @@ namespace UnderGradFlash
             }
         }
 
-        void DragCue_Query(object b, DragDropQueryEventArgs c)
+        void DragCue_Query(object sender, DragDropQueryEventArgs e)
         {
             //setting drag cue
-            var source = c.Options.Source as ContentControl;
-            if (c.Options.Status == DragStatus.DragQuery && source != null)
+            var source = e.Options.Source as ContentControl;
+            if (e.Options.Status == DragStatus.DragQuery && source != null)
             {
                 // The payload wraps the dragged item's DataContext, which the drop handlers insert
                 // and remove.
-                var draggingElement = c.Options.Source;
+                var draggingElement = e.Options.Source;
                 var dragCue =
                     RadDragAndDropManager.GenerateVisualCue(draggingElement);
                 dragCue.HorizontalAlignment = HorizontalAlignment.Left;
                 dragCue.Content = draggingElement.DataContext;
                 dragCue.ContentTemplate = source.ContentTemplate;
-                c.Options.DragCue = dragCue;
-                c.Options.Payload = new DragDropOperation { Payload = draggingElement.DataContext };
+                e.Options.DragCue = dragCue;
+                e.Options.Payload = new DragDropOperation { Payload = draggingElement.DataContext };
             }
 
             // Every drag query is accepted, whatever the source.
-            c.QueryResult = true;
-            c.Handled = true;
+            e.QueryResult = true;
+            e.Handled = true;
         }
 
-        void DragCue_Dropped(object b, DragDropEventArgs c)
+        void DragCue_Dropped(object sender, DragDropEventArgs e)
         {
             // When the drag completes, the item is removed from the list it came from. The
             // insertion into the target list happens in DraggedItems_Dropped.
-            if (c.Options.Status == DragStatus.DragComplete)
+            if (e.Options.Status == DragStatus.DragComplete)
             {
-                var items = ControlExtensions.FindItemsConrolParent(c.Options.Source);
+                var items = ControlExtensions.FindItemsControlParent(e.Options.Source);
                 var dragDropList = items.ItemsSource as IList;
-                var dragDropOperation = c.Options.Payload as DragDropOperation;
+                var dragDropOperation = e.Options.Payload as DragDropOperation;
                 dragDropList.Remove(dragDropOperation.Payload);
             }
         }
 
-        void DraggedItems_Query(object b, DragDropQueryEventArgs c)
+        void DraggedItems_Query(object sender, DragDropQueryEventArgs e)
         {
-            var destinationListBoxItem = c.Options.Destination as ListBoxItem;
-            if (c.Options.Status == DragStatus.DropDestinationQuery && destinationListBoxItem != null)
+            var destinationListBoxItem = e.Options.Destination as ListBoxItem;
+            if (e.Options.Status == DragStatus.DropDestinationQuery && destinationListBoxItem != null)
             {
-                c.QueryResult = true;
-                c.Handled = true;
+                e.QueryResult = true;
+                e.Handled = true;
             }
 
-            var overElement = c.Options.Destination;
-            var dragDropOperation = c.Options.Payload as DragDropOperation;
+            var overElement = e.Options.Destination;
+            var dragDropOperation = e.Options.Payload as DragDropOperation;
 
             // dragging over a ListBoxItem
-            if (c.Options.Status == DragStatus.DropDestinationQuery && overElement is ListBoxItem && dragDropOperation != null)
+            if (e.Options.Status == DragStatus.DropDestinationQuery && overElement is ListBoxItem && dragDropOperation != null)
             {
-                if (c.Options.Source == c.Options.Destination)
+                if (e.Options.Source == e.Options.Destination)
                 {
-                    c.QueryResult = false;
+                    e.QueryResult = false;
                     return;
                 }
 
@@ -949,16 +947,16 @@ namespace UnderGradFlash
                 // whose top is at 100 with a height of 40, a pointer at 115 gives 15 < 20, so
                 // Before.
                 var position = overElement.TransformToVisual(null).Transform(new Point());
-                var overYpoint = c.Options.CurrentDragPoint.Y;
+                var overYpoint = e.Options.CurrentDragPoint.Y;
                 var dropBefore = overYpoint - position.Y < overElement.ActualHeight / 2;
                 dragDropOperation.DropPosition = dropBefore ? DropPosition.Before : DropPosition.After;
 
-                c.QueryResult = true;
-                c.Handled = true;
+                e.QueryResult = true;
+                e.Handled = true;
             }
 
             // dragging over the ListBox itself
-            if (c.Options.Status == DragStatus.DropDestinationQuery && overElement is ListBox && dragDropOperation != null)
+            if (e.Options.Status == DragStatus.DropDestinationQuery && overElement is ListBox && dragDropOperation != null)
             {
                 var listBox = overElement as ListBox;
                 if (listBox.ItemsSource != null)
@@ -968,34 +966,34 @@ namespace UnderGradFlash
                     // is already last, since appending would not change anything.
                     if (!draggedItems.Any() || draggedItems.Last() != dragDropOperation.Payload)
                     {
-                        c.QueryResult = true;
-                        c.Handled = true;
+                        e.QueryResult = true;
+                        e.Handled = true;
                         return;
                     }
                 }
 
-                c.QueryResult = false;
-                c.Handled = true;
+                e.QueryResult = false;
+                e.Handled = true;
             }
         }
 
-        void DraggedItems_Dropped(object b, DragDropEventArgs c)
+        void DraggedItems_Dropped(object sender, DragDropEventArgs e)
         {
             const string elementNameOnItemTemplate = "dragLine";
             const string visualStateNoDrop = "NoDrop";
             const string visualStateAfter = "AfterDropState";
             const string ddCueTranslateTransformName = "startTransform";
 
-            var destinationItem = c.Options.Destination;
+            var destinationItem = e.Options.Destination;
 
             // show the drop line before or after the item
-            if (c.Options.Status == DragStatus.DropPossible && destinationItem is ListBoxItem)
+            if (e.Options.Status == DragStatus.DropPossible && destinationItem is ListBoxItem)
             {
-                var listBox = ControlExtensions.FindItemsConrolParent(destinationItem) as ListBox;
+                var listBox = ControlExtensions.FindItemsControlParent(destinationItem) as ListBox;
                 VisualStateManager.GoToState(listBox, visualStateAfter, false);
                 var dragLine = (VisualTreeHelper.GetChild(listBox, 0) as FrameworkElement).FindName(elementNameOnItemTemplate) as FrameworkElement;
 
-                var dragDropOperation = c.Options.Payload as DragDropOperation;
+                var dragDropOperation = e.Options.Payload as DragDropOperation;
                 if (dragDropOperation != null)
                 {
                     var parent = VisualTreeHelper.GetParent(destinationItem) as UIElement;
@@ -1008,11 +1006,11 @@ namespace UnderGradFlash
                     dragLine.RenderTransform = new TranslateTransform { Y = y };
                 }
 
-                c.Handled = true;
+                e.Handled = true;
             }
 
             // show the drop line after the last item
-            if (c.Options.Status == DragStatus.DropPossible && destinationItem is ListBox)
+            if (e.Options.Status == DragStatus.DropPossible && destinationItem is ListBox)
             {
                 var listBox = destinationItem as ListBox;
                 VisualStateManager.GoToState(listBox, visualStateAfter, false);
@@ -1028,21 +1026,21 @@ namespace UnderGradFlash
             }
 
             // hide the drop line
-            if (c.Options.Status == DragStatus.DropImpossible ||
-                c.Options.Status == DragStatus.DropCancel ||
-                c.Options.Status == DragStatus.DropComplete)
+            if (e.Options.Status == DragStatus.DropImpossible ||
+                e.Options.Status == DragStatus.DropCancel ||
+                e.Options.Status == DragStatus.DropComplete)
             {
-                var listBox = destinationItem as ListBox ?? ControlExtensions.FindItemsConrolParent(c.Options.Destination) as ListBox;
+                var listBox = destinationItem as ListBox ?? ControlExtensions.FindItemsControlParent(e.Options.Destination) as ListBox;
                 VisualStateManager.GoToState(listBox, visualStateNoDrop, false);
             }
 
             // draggedelement was dropped on a ListBoxItem
-            if (c.Options.Status == DragStatus.DropComplete && destinationItem is ListBoxItem)
+            if (e.Options.Status == DragStatus.DropComplete && destinationItem is ListBoxItem)
             {
-                var dropTarget = ControlExtensions.FindItemsConrolParent(c.Options.Destination) as ListBox;
+                var dropTarget = ControlExtensions.FindItemsControlParent(e.Options.Destination) as ListBox;
                 var itemsSource = dropTarget.ItemsSource as IList;
-                int dropIndex = itemsSource.IndexOf(c.Options.Destination.DataContext);
-                var dragDropOperation = c.Options.Payload as DragDropOperation;
+                int dropIndex = itemsSource.IndexOf(e.Options.Destination.DataContext);
+                var dragDropOperation = e.Options.Payload as DragDropOperation;
                 // For After the index moves one past the target. Dropping after the item at 3
                 // inserts at 4.
                 int insertIndex = dragDropOperation.DropPosition == DropPosition.Before
@@ -1055,11 +1053,11 @@ namespace UnderGradFlash
             }
 
             // dropped on empty part of the list
-            if (c.Options.Status == DragStatus.DropComplete && destinationItem is ListBox)
+            if (e.Options.Status == DragStatus.DropComplete && destinationItem is ListBox)
             {
                 var dropTarget = destinationItem as ListBox;
                 var itemsSource = dropTarget.ItemsSource as IList;
-                var dragDropOperation = c.Options.Payload as DragDropOperation;
+                var dragDropOperation = e.Options.Payload as DragDropOperation;
                 itemsSource.Add(dragDropOperation.Payload);
 
                 // The payload was appended, so it is the last item.
@@ -1070,9 +1068,9 @@ namespace UnderGradFlash
         void BtnMoveCard_Click(object sender, RoutedEventArgs e)
         {
             var treeView = new TreeView();
-            treeView.ItemTemplate = (App.Current as App).Resources["storageBrowserTreeViewTemplate"] as DataTemplate;
+            treeView.ItemTemplate = App.Current.Resources["storageBrowserTreeViewTemplate"] as DataTemplate;
             treeView.ItemsSource = StorageBrowser.TreeViewStorage.ItemsSource;
-            treeView.ItemContainerStyle = (App.Current as App).Resources["selectableTreeViewItemStyle"] as System.Windows.Style;
+            treeView.ItemContainerStyle = App.Current.Resources["selectableTreeViewItemStyle"] as System.Windows.Style;
             var radWindow = new RadWindow { Width = 400, Height = 600 };
             radWindow.WindowStartupLocation = Telerik.Windows.Controls.WindowStartupLocation.CenterScreen;
 
