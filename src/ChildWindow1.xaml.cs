@@ -6,14 +6,12 @@ namespace UnderGradFlash
 {
     public partial class ChildWindow1 : ChildWindow
     {
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void OKButton_Click(object sender, RoutedEventArgs e)
         {
             // Setting DialogResult closes the window and tells the caller which button was chosen.
             DialogResult = true;
         }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void CancelButton_Click(object sender, RoutedEventArgs e)
         {
             DialogResult = false;

@@ -10,7 +10,6 @@ namespace UnderGradFlash
         /// <summary>
         /// Overridden with no body, so arriving at this page does nothing extra.
         /// </summary>
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         protected override void OnNavigatedTo(System.Windows.Navigation.NavigationEventArgs e)
         {
         }

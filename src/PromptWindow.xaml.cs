@@ -12,7 +12,6 @@ namespace UnderGradFlash
             InitializeComponent();
         }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void ChildWindow_Loaded(object sender, RoutedEventArgs e)
         {
             // Blank questions keep the caption already set in markup.
@@ -26,19 +25,16 @@ namespace UnderGradFlash
         public string Answer { get; private set; }
         public string Question { get; set; }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void OKButton_Click(object sender, RoutedEventArgs e)
         {
             DialogResult = true;
         }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void CancelButton_Click(object sender, RoutedEventArgs e)
         {
             DialogResult = false;
         }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         protected override void OnClosed(EventArgs e)
         {
             // Read on close whatever the result, so Answer holds the typed text even after Cancel;

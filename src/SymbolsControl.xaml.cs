@@ -22,7 +22,6 @@ namespace UnderGradFlash
         }
 
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void BtnClose_Click(object sender, RoutedEventArgs e)
         {
             (Parent as Popup).IsOpen = false;
@@ -59,7 +58,6 @@ namespace UnderGradFlash
             _lastCenterPositionOnTarget = null;
         }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void ListBox_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             // Selection can also change by removal only, in which case nothing is added and no

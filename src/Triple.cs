@@ -1,4 +1,3 @@
-using System.Runtime.CompilerServices;
 using System.Windows;
 
 
@@ -12,7 +11,6 @@ namespace UnderGradFlash
     {
 
         readonly double x, y, z;
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public Triple(double x, double y, double z) { this.x = x; this.y = y; this.z = z; }
 
 
@@ -21,19 +19,16 @@ namespace UnderGradFlash
         /// <summary>
         /// The X value of the triple.
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public double X() { return x; }
 
         /// <summary>
         /// The Y value of the triple.
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public double Y() { return y; }
 
         /// <summary>
         /// The Z value of the triple.
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public double Z() { return z; }
 
 
