@@ -12,10 +12,10 @@ namespace UnderGradFlash
             InitializeComponent();
         }
 
-        private void ChildWindow_KeyDown(object sender, KeyEventArgs c)
+        private void ChildWindow_KeyDown(object sender, KeyEventArgs e)
         {
             // Escape does the same as Cancel: the window closes without saving or shutting down.
-            if (c.Key == Key.Escape)
+            if (e.Key == Key.Escape)
                 this.Close();
         }
 

@@ -21,8 +21,8 @@ namespace UnderGradFlash
         // index variable to access list of card "indexes" to view
         int cardIndex = -1;
 
-        DispatcherTimer mTimer;
-        DispatcherTimer eTimer;
+        DispatcherTimer advanceTimer;
+        DispatcherTimer progressTimer;
 
         int newCount;
         int missedCount;
@@ -37,8 +37,8 @@ namespace UnderGradFlash
         public PlayControl()
         {
             InitializeComponent();
-            eTimer = new DispatcherTimer();
-            eTimer.Tick += eTimerTimerElapsed;
+            progressTimer = new DispatcherTimer();
+            progressTimer.Tick += progressTimer_Tick;
             gotoCardDialog = new GotoCardDialog();
             KeyDown += PlayControl_KeyDown;
             cbPlaySelection.SelectionChanged += CbPlaySelection_SelectionChanged;
@@ -48,15 +48,15 @@ namespace UnderGradFlash
 
         public void StopTimers()
         {
-            if (mTimer != null)
+            if (advanceTimer != null)
             {
-                mTimer.Stop();
-                mTimer = null;
+                advanceTimer.Stop();
+                advanceTimer = null;
             }
-            if (eTimer != null)
+            if (progressTimer != null)
             {
-                eTimer.Stop();
-                eTimer = null;
+                progressTimer.Stop();
+                progressTimer = null;
             }
         }
 
@@ -115,13 +115,13 @@ namespace UnderGradFlash
             ToolTipService.SetToolTip(btnPlay, "");
             // The advance delay is read only when the clock starts. Settings_PropertyChanged
             // restarts the clock so a changed delay takes effect.
-            mTimer = new DispatcherTimer { Interval = new TimeSpan(0, 0, Settings.Instance.AdvanceDelay) };
-            mTimer.Tick += new EventHandler(mTimerTimerElapsed);
-            mTimer.Start();
+            advanceTimer = new DispatcherTimer { Interval = new TimeSpan(0, 0, Settings.Instance.AdvanceDelay) };
+            advanceTimer.Tick += new EventHandler(advanceTimer_Tick);
+            advanceTimer.Start();
             ProgressBarClock.Value = 0;
             // the progress bar steps a hundred times a delay
-            eTimer.Interval = TimeSpan.FromSeconds(Settings.Instance.AdvanceDelay / 100.0);
-            eTimer.Start();
+            progressTimer.Interval = TimeSpan.FromSeconds(Settings.Instance.AdvanceDelay / 100.0);
+            progressTimer.Start();
         }
 
         private void EndProgressClock()
@@ -130,14 +130,14 @@ namespace UnderGradFlash
             ToolTipService.SetToolTip(btnPlay, "");
             ProgressBarClock.Visibility = Visibility.Collapsed;
 
-            // mTimer is non-null only while autoplay runs, and the rest of the class uses that as
-            // its "playing" flag.
-            if (mTimer != null)
+            // advanceTimer is non-null only while autoplay runs, and the rest of the class uses that
+            // as its "playing" flag.
+            if (advanceTimer != null)
             {
                 // stop the progress bar
-                mTimer.Stop();
-                mTimer = null;
-                eTimer.Stop();
+                advanceTimer.Stop();
+                advanceTimer = null;
+                progressTimer.Stop();
             }
 
             // Stopping autoplay rebuilds the queue from the current statuses, so cards rated
@@ -336,7 +336,7 @@ namespace UnderGradFlash
         private int[] shuffleValues(int[] values)
         {
             Random random = new Random();
-            int count = values.Count();
+            int count = values.Length;
 
             for (int i = 0; i < count * 2; i++)
             {
@@ -407,10 +407,10 @@ namespace UnderGradFlash
 
             // Restarting the advance timer gives each newly shown card a full delay, and the
             // progress bar restarts at zero.
-            if (mTimer != null)
+            if (advanceTimer != null)
             {
-                mTimer.Stop();
-                mTimer.Start();
+                advanceTimer.Stop();
+                advanceTimer.Start();
                 ProgressBarClock.Value = 0;
             }
         }
@@ -447,14 +447,14 @@ namespace UnderGradFlash
 
         private void Settings_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
-            if (mTimer != null)
+            if (advanceTimer != null)
             {
                 EndProgressClock();
                 StartProgressClock();
             }
         }
 
-        private void mTimerTimerElapsed(object sender, EventArgs e)
+        private void advanceTimer_Tick(object sender, EventArgs e)
         {
             if (cardIndex == -1)
                 return;
@@ -476,8 +476,8 @@ namespace UnderGradFlash
                 ProgressBarClock.Value = 0;
                 // Both timers pause while the answer dialog is open. Answer_Closed restarts them
                 // before applying the result.
-                mTimer.Stop();
-                eTimer.Stop();
+                advanceTimer.Stop();
+                progressTimer.Stop();
                 return;
             }
 
@@ -495,8 +495,8 @@ namespace UnderGradFlash
 
         private void Answer_Closed(object sender, EventArgs e)
         {
-            mTimer.Start();
-            eTimer.Start();
+            advanceTimer.Start();
+            progressTimer.Start();
 
             Answer answer = sender as Answer;
             // -1 and 0 are the normal-mode answers; 1 to 4 map to Fail, OK, Good and Excellent.
@@ -524,11 +524,10 @@ namespace UnderGradFlash
             }
         }
 
-        private void eTimerTimerElapsed(object sender, EventArgs e)
+        private void progressTimer_Tick(object sender, EventArgs e)
         {
             // Each elapsed tick moves the progress bar up by one step.
-            var bcontext = ProgressBarClock;
-            bcontext.Value = bcontext.Value + 1;
+            ProgressBarClock.Value = ProgressBarClock.Value + 1;
         }
 
         private void FlipButton_Click(object sender, RoutedEventArgs e)
@@ -674,7 +673,7 @@ namespace UnderGradFlash
                 // the first card. A running autoplay is stopped first.
                 cardIndex = 0;
 
-                if (mTimer != null)
+                if (advanceTimer != null)
                 {
                     EndProgressClock();
                     btnPlay.IsChecked = false;
@@ -683,7 +682,7 @@ namespace UnderGradFlash
                 return;
             }
 
-            if (mTimer == null)
+            if (advanceTimer == null)
             {
                 BrowseNext(cardIndex + 1);
                 return;
@@ -738,7 +737,7 @@ namespace UnderGradFlash
                 }
                 cardIndex = 0;
 
-                if (mTimer != null)
+                if (advanceTimer != null)
                 {
                     EndProgressClock();
                     btnPlay.IsChecked = false;
@@ -747,7 +746,7 @@ namespace UnderGradFlash
                 return;
             }
 
-            if (mTimer == null)
+            if (advanceTimer == null)
             {
                 BrowseNext(cardIndex + 1);
                 return;
@@ -787,7 +786,7 @@ namespace UnderGradFlash
             RecordResponse(CardQuery[cardIndexes[cardIndex]], 0);
             updateSpacedCounters();
 
-            if (mTimer == null)
+            if (advanceTimer == null)
             {
                 BrowseNext(cardIndex + 1);
                 return;
@@ -816,7 +815,7 @@ namespace UnderGradFlash
             RecordResponse(CardQuery[cardIndexes[cardIndex]], 2);
             updateSpacedCounters();
 
-            if (mTimer == null)
+            if (advanceTimer == null)
             {
                 BrowseNext(cardIndex + 1);
                 return;
@@ -855,7 +854,7 @@ namespace UnderGradFlash
                 updateCounters();
                 cardIndex = 0;
 
-                if (mTimer != null)
+                if (advanceTimer != null)
                 {
                     EndProgressClock();
                     btnPlay.IsChecked = false;
@@ -866,7 +865,7 @@ namespace UnderGradFlash
 
             updateSpacedCounters();
 
-            if (mTimer == null)
+            if (advanceTimer == null)
             {
                 BrowseNext(cardIndex);
                 return;
@@ -904,7 +903,7 @@ namespace UnderGradFlash
                 updateCounters();
                 cardIndex = 0;
 
-                if (mTimer != null)
+                if (advanceTimer != null)
                 {
                     EndProgressClock();
                     btnPlay.IsChecked = false;
@@ -915,7 +914,7 @@ namespace UnderGradFlash
 
             updateSpacedCounters();
 
-            if (mTimer == null)
+            if (advanceTimer == null)
             {
                 BrowseNext(cardIndex);
                 return;
@@ -1067,14 +1066,14 @@ namespace UnderGradFlash
 
             // The dialog number is 1-based while positions in the queue are 0-based. Out-of-range
             // or non-numeric input is ignored.
-            var oldIndex = newIndex - 1;
+            var queueIndex = newIndex - 1;
 
             // test for legal value
-            if (oldIndex < 0 || oldIndex >= cardIndexes.Count)
+            if (queueIndex < 0 || queueIndex >= cardIndexes.Count)
                 return;
 
             // jump to the card
-            BrowseNext(oldIndex);
+            BrowseNext(queueIndex);
         }
     }
 }
