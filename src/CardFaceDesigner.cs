@@ -106,7 +106,6 @@ namespace UnderGradFlash
 
         private static void OnIsCardFrontChanged(DependencyObject obj, DependencyPropertyChangedEventArgs args)
         {
-            bool b = (bool)args.NewValue;
         }
 
         public static readonly DependencyProperty SelectedElementProperty =
@@ -215,7 +214,7 @@ namespace UnderGradFlash
                     // Elements already on the incoming canvas are registered with the controller
                     // so that they can be selected. They do not get the load and media hooks that
                     // Add attaches.
-                    foreach (var child in ((Panel)canvas).Children)
+                    foreach (var child in canvas.Children)
                         cardFaceDesign.controller.Add(child as FrameworkElement);
                 }
             }
@@ -253,7 +252,7 @@ namespace UnderGradFlash
                 imageAsset.StateChanged += imageAsset_StateChanged;
             }
 
-            ((Panel)this.Canvas).Children.Add(elem);
+            this.Canvas.Children.Add(elem);
             controller.Add(elem);
 
             // The element has only just been added, so rendering waits for a layout pass.
@@ -266,14 +265,13 @@ namespace UnderGradFlash
         void imageAsset_StateChanged(object sender, EventArgs e)
         {
             var imgAsset = sender as ImageAsset;
-            var ths = this;
             this.Dispatcher.BeginInvoke(delegate
             {
                 // The fit and the thumbnail are deferred so that the image has its new size in
                 // place. The handler is detached below, so each asset is fitted only on its first
                 // state change.
-                imgAsset.FitToSize(ths.CanvasSize);
-                ths.BuildThumbnail();
+                imgAsset.FitToSize(this.CanvasSize);
+                this.BuildThumbnail();
             });
             imgAsset.StateChanged -= imageAsset_StateChanged;
         }

@@ -34,7 +34,6 @@ namespace UnderGradFlash
 		private static void OnCardFaceChanged(DependencyObject sender, DependencyPropertyChangedEventArgs e)
 		{
 			CardThumbnail me = sender as CardThumbnail;
-			CardFace cardFace = e.NewValue as CardFace;
 
 			me.OnCardFaceChanged();
 		}
@@ -97,16 +96,16 @@ namespace UnderGradFlash
 			c.Loaded -= OnCanvasLoaded;
 			// Compares references; a canvas replaced by a later redraw must not publish its
 			// render.
-			if ((object)c != canvas)
+			if (c != canvas)
 			{
 				// Canvas changed while we were waiting.  Cancel.
 				return;
 			}
 
 			// wait for assets to bind
-			foreach (var student in c.Children)
+			foreach (var child in c.Children)
 			{
-				var imageAsset = student as ImageAsset;
+				var imageAsset = child as ImageAsset;
 				if (imageAsset != null)
 					imageAsset.StateChanged += OnImageAssetLoading;
 			}
@@ -123,7 +122,7 @@ namespace UnderGradFlash
 			ia.StateChanged -= OnImageAssetLoading;
 			var c = ia.Parent as Canvas;
 			// The asset's parent may belong to a canvas superseded by a later redraw.
-			if ((object)c != canvas)
+			if (c != canvas)
 			{
 				// Canvas changed while we were waiting.  Cancel.
 				return;
@@ -151,8 +150,8 @@ namespace UnderGradFlash
 			ScaleTransform t = new ScaleTransform();
 			// Scales each axis separately, so a canvas with a different aspect ratio is stretched
 			// to fill the bitmap rather than letterboxed.
-			t.ScaleX = ((double)cx / (double)canvas.Width);
-			t.ScaleY = ((double)cy / (double)canvas.Height);
+			t.ScaleX = cx / canvas.Width;
+			t.ScaleY = cy / canvas.Height;
 			b.Render(canvas, t);
 			b.Invalidate();
 

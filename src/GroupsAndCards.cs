@@ -27,7 +27,7 @@ namespace UnderGradFlash
         public CardGroup(XElement element) : base(element)
         {
             cardSets = new ObservableCollection<CardSet>();
-            PropertyChanged += CardSet_PropertyChanged;
+            PropertyChanged += CardGroup_PropertyChanged;
         }
 
         /// <summary>
@@ -95,7 +95,7 @@ namespace UnderGradFlash
         {
             StorageElement.SetAttributeValue("Name", Name);
         }
-        void CardSet_PropertyChanged(object sender, PropertyChangedEventArgs e)
+        void CardGroup_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
             if (e.PropertyName == "IsDirty")
             {

@@ -46,7 +46,7 @@ namespace UnderGradFlash
             this.leftTab = (RadioButton)(base.GetTemplateChild("LeftTab"));
             this.splittedTab = (RadioButton)(base.GetTemplateChild("SplittedTab"));
             this.rightTab = (RadioButton)(base.GetTemplateChild("RightTab"));
-            (this.leftTab).IsChecked = true;
+            this.leftTab.IsChecked = true;
 
             // The splitter must sit directly in a Grid, and every child must be a
             // FrameworkElement. Panes are found by row, with 0 as the top pane and 2 as the bottom
@@ -64,19 +64,19 @@ namespace UnderGradFlash
                     {
                         this.topPane = paneView;
                         child.MouseLeftButtonDown += new MouseButtonEventHandler(topPane_MouseLeftButtonDown);
-                        this.topPane.SizeChanged += new SizeChangedEventHandler(splitter_SizeChanged);
+                        this.topPane.SizeChanged += new SizeChangedEventHandler(topPane_SizeChanged);
                     }
                     else if (row == 2)
                     {
                         this.bottomPane = paneView;
-                        this.bottomPane.SizeChanged += new SizeChangedEventHandler(splitter2_SizeChanged);
+                        this.bottomPane.SizeChanged += new SizeChangedEventHandler(bottomPane_SizeChanged);
                         child.MouseLeftButtonDown += new MouseButtonEventHandler(bottomPane_MouseLeftButtonDown);
                     }
                 }
             }
 
-            (this.rightTab).Click += new RoutedEventHandler(rightTab_Click);
-            (this.leftTab).Click += new RoutedEventHandler(leftTab_Click);
+            this.rightTab.Click += new RoutedEventHandler(rightTab_Click);
+            this.leftTab.Click += new RoutedEventHandler(leftTab_Click);
             this.maximizePin.Checked += new RoutedEventHandler(maximizePin_Checked);
             this.maximizePin.Unchecked += new RoutedEventHandler(maximizePin_Unchecked);
         }
@@ -92,7 +92,7 @@ namespace UnderGradFlash
         /// <summary>
         /// Any size change of the top pane clears the pin.
         /// </summary>
-        void splitter_SizeChanged(object sender, SizeChangedEventArgs e)
+        void topPane_SizeChanged(object sender, SizeChangedEventArgs e)
         {
             if (this.maximizePin.IsChecked == true)
                 this.maximizePin.IsChecked = false;
@@ -139,7 +139,7 @@ namespace UnderGradFlash
             this.bottomPane.Visibility = Visibility.Visible;
         }
 
-        void splitter2_SizeChanged(object sender, SizeChangedEventArgs e)
+        void bottomPane_SizeChanged(object sender, SizeChangedEventArgs e)
         {
             if (this.ignoreSizeChange)
             {

@@ -15,10 +15,10 @@ namespace UnderGradFlash
     /// </summary>
     public void OnDesignerSelectedElement(CardFaceDesigner designer, System.Windows.FrameworkElement element)
     {
-      ((DeleteAssetCommand)Resources["RibbonGroup1ButtonCommand"]).Designer = designer;
-      ((FitAssetCommand)Resources["RibbonGroup2ButtonCommand"]).Designer = designer;
-      ((DeleteAssetCommand)Resources["RibbonGroup1ButtonCommand"]).Element = element;
-      ((FitAssetCommand)Resources["RibbonGroup2ButtonCommand"]).Element = element;
+      ((DeleteAssetCommand)Resources["DeleteAssetCommand"]).Designer = designer;
+      ((FitAssetCommand)Resources["FitAssetCommand"]).Designer = designer;
+      ((DeleteAssetCommand)Resources["DeleteAssetCommand"]).Element = element;
+      ((FitAssetCommand)Resources["FitAssetCommand"]).Element = element;
       // Collapsed while nothing is selected, so the commands are unreachable with a null element.
       LayoutRoot.Visibility = element != null ? System.Windows.Visibility.Visible : System.Windows.Visibility.Collapsed;
     }

@@ -63,11 +63,11 @@ namespace UnderGradFlash
 
         #region Thumbnail size adjustment
 
-        const double THUMNAIL_HEIGHT = 127;
+        const double THUMBNAIL_HEIGHT = 127;
 
         private void SliderThumbnailSize_ValueChanged(object sender, System.Windows.RoutedPropertyChangedEventArgs<double> e)
         {
-            ListBoxCardThumbnails.ItemHeight = THUMNAIL_HEIGHT * (1 - e.NewValue);
+            ListBoxCardThumbnails.ItemHeight = THUMBNAIL_HEIGHT * (1 - e.NewValue);
         }
 
 
