@@ -17,8 +17,7 @@ namespace UnderGradFlash
         {
             base.OnDrop(e);
 
-            IDataObject data = e.Data;
-            FileInfo[] fileNames = (FileInfo[])data.GetData(DataFormats.FileDrop);
+            FileInfo[] fileNames = (FileInfo[])e.Data.GetData(DataFormats.FileDrop);
             foreach (FileInfo fileInfo in fileNames)
             {
                 if (isValidImageFile(fileInfo.Extension))

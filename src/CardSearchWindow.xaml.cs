@@ -149,9 +149,9 @@ namespace UnderGradFlash
 
 			// A failure in DoWork arrives here as the result value. The matches found before it
 			// are still shown.
-			Exception e0 = e.Result as Exception;
-			if (e0 != null)
-			   MessageBox.Show(e0.Message);
+			Exception error = e.Result as Exception;
+			if (error != null)
+			   MessageBox.Show(error.Message);
 
 			SearchProgress.Visibility = Visibility.Collapsed;
 			// The grid is bound only once the search completes, so the list is not displayed while
@@ -285,13 +285,13 @@ namespace UnderGradFlash
 			// result is reused across every card and face, so a snapshot is stored. One entry is
 			// added per face that matches, however many matches it holds. With both sides in
 			// scope, a card can appear twice.
-			SearchResult result0 = new SearchResult();
-			result0.CardGroup = result.CardGroup;
-			result0.CardSet = result.CardSet;
-			result0.Card = result.Card;
-			result0.CardFace = result.CardFace;
-			result0.Text = result.Text;
-			ResultsList.Add(result0);
+			SearchResult snapshot = new SearchResult();
+			snapshot.CardGroup = result.CardGroup;
+			snapshot.CardSet = result.CardSet;
+			snapshot.Card = result.Card;
+			snapshot.CardFace = result.CardFace;
+			snapshot.Text = result.Text;
+			ResultsList.Add(snapshot);
 		}
 
 		void	OKButton_Click(object sender, RoutedEventArgs e)

@@ -1,5 +1,3 @@
-using System.Security.Cryptography;
-using System.IO;
 using System;
 using System.Security.Cryptography;
 using System.IO;
@@ -19,7 +17,6 @@ namespace UnderGradFlash
         /// <returns>A stream holding the decrypted data, positioned at its start</returns>
         public static Stream Decrypt(Stream encryptedStream, string password)
         {
-            string cryptKey = string.Empty;
             byte[] salt = System.Text.Encoding.UTF8.GetBytes(password);
             AesManaged cryptProvider = new AesManaged();
             try
@@ -29,10 +26,10 @@ namespace UnderGradFlash
                 cryptProvider.KeySize = cryptProvider.LegalKeySizes[0].MaxSize;
                 cryptProvider.Key = PDB.GetBytes(cryptProvider.KeySize / 8);
                 cryptProvider.IV = PDB.GetBytes(cryptProvider.BlockSize / 8);
-                using (ICryptoTransform encryptor = cryptProvider.CreateDecryptor())
+                using (ICryptoTransform decryptor = cryptProvider.CreateDecryptor())
                 {
                     MemoryStream memoryStream = new MemoryStream();
-                    CryptoStream cryptoStream = new CryptoStream(memoryStream, encryptor, CryptoStreamMode.Write);
+                    CryptoStream cryptoStream = new CryptoStream(memoryStream, decryptor, CryptoStreamMode.Write);
                     using (BinaryReader reader = new BinaryReader(encryptedStream))
                     {
                         int len = 0;
@@ -69,7 +66,6 @@ namespace UnderGradFlash
         public static void Encrypt(Stream unencryptedStream, string password, Stream encryptedStream)
         {
             byte[] salt = System.Text.Encoding.UTF8.GetBytes(password);
-            string cryptKey = string.Empty;
             AesManaged cryptProvider = new AesManaged();
             try
             {

@@ -425,7 +425,7 @@ namespace UnderGradFlash
             }
         }
 
-        private void myBackupDataButton_Click(object sender, RoutedEventArgs e)
+        private void myImportDataButton_Click(object sender, RoutedEventArgs e)
         {
             // The tree is emptied before the import so it holds none of the data being replaced.
             // It is reloaded only if the import reports success.

@@ -77,7 +77,7 @@ namespace UnderGradFlash.Tests
             Run("click BtnSave", "click myExportDataButton", "click AssetBrowserNewGroupName", "click BtnDelete", "click BtnSave");
             Start();
             Assert.Empty(Tree());
-            Run("click myBackupDataButton");
+            Run("click myImportDataButton");
             Assert.Equal(new[] { "AssetBrowserNewGroupName", "AssetBrowserNewSetName" }, Tree());
             Run("click myUnloadDataButton", "click btnPrint", "click BtnDelete");
             Assert.Empty(Tree());
