@@ -710,8 +710,7 @@ namespace UnderGradFlash
             if (cardIndex == -1)
                 return;
 
-            var curCard = CardQuery[cardIndexes[cardIndex]];
-            curCard.Status = "Missed";
+            CardQuery[cardIndexes[cardIndex]].Status = "Missed";
 
             string curPlayMode = ((ComboBoxItem)cbPlaySelection.SelectedValue).Content.ToString();
             switch (curPlayMode)

@@ -243,12 +243,11 @@ namespace UnderGradFlash
             {
                 Menu menu = sender as Menu;
                 int? i = menu.SelectedIndex;
-                int item = i.GetValueOrDefault();
                 // A null SelectedIndex means the menu closed without a choice, and nothing is
                 // added. Index 0 or 1 maps to the entries in the order BtnNew_Click lists them.
                 if (i.HasValue)
                 {
-                    switch (item)
+                    switch (i.Value)
                     {
                         case 0:
                             AddCardGroup();
